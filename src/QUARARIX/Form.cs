@@ -3,9 +3,7 @@ using System.Drawing;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
-using Fenmero.Helpers;
 using Fenmero.Structs;
-using Fenmero.Wrappers;
 using Fenmero.MemOp;
 
 namespace QUARARIX
@@ -172,7 +170,7 @@ namespace QUARARIX
                                 }
                                 // Flag 0x100 marks that a HyperLink was made. SetAbsPosition
                                 // checks it to choose between a HyperLink and a LinkButton cast.
-                                controls[ii].dwFlags1 = (uint)(controls[ii].dwFlags1 | 0x100);
+                                controls[ii].dwFlags1 = (int)(controls[ii].dwFlags1 | 0x100);
                                 h.Text = Form.SplitText(sTemp, 1, 1);
                                 h.NavigateUrl = Form.SplitText(sTemp, 2, 1);
                                 if (h.NavigateUrl.Length == 0)
