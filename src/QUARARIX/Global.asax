@@ -1,0 +1,1 @@
+<%@ Application Language="c#" Inherits="QUARARIX.Global" %>

@@ -1,0 +1,2 @@
+<%@ Control Language="c#" Inherits="QUARARIX.ListControl" AutoEventWireup="false" %>
+<asp:PlaceHolder id="PlaceHolder1" runat="server" />

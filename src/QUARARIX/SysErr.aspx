@@ -1,0 +1,13 @@
+<%@ Page Language="c#" Inherits="QUARARIX.SysErr" AutoEventWireup="false" %>
+<html>
+<head>
+<title>QUARARIX - fel</title>
+<link href="css/menupc.css" type="text/css" rel="stylesheet">
+</head>
+<body>
+<form id="Form1" method="post" runat="server">
+<p><asp:Label id="Label2" runat="server" CssClass="SysErr" /></p>
+<p><asp:HyperLink id="ReLogin1" runat="server">Logga in igen</asp:HyperLink></p>
+</form>
+</body>
+</html>
