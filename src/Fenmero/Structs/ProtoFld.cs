@@ -121,8 +121,8 @@ namespace Fenmero.Structs
 		{
 			public const int FENMERO_E_CHANGE = 0x0401 ;
 			public const int FENMERO_E_LBUTTONUP = 0x0202 ;
-			public const int FENMERO_E_SENDRESEND = 0x0402 ;
-			public const int FENMERO_E_DEVICE = 0x046D ;
+			public const int FENMERO_E_SENDRESEND = 0x046D ;	// device data (WM_FRAMECTRL): answer read as KR list
+			public const int FENMERO_E_DEVICE = 0x0465 ;		// broadcast: its text is added before the event
 		}
 
 		public class EventChangeType
