@@ -398,7 +398,7 @@ namespace QUARARIX
 
 			if ((!bStartup)&&(!Global.m_cCommon[Global.GetSessionIndex()].m_session.m_bPhoneDevice)||(!bStartup)&&(sPhone == "true"))
 			{
-				if (sDlg != "new")
+				if (sDlg != null && sDlg != "new")
 				{
 					int nFlags = 0;
 					if (sBr != null)
@@ -629,10 +629,10 @@ namespace QUARARIX
                 }
 
 				// Execute any required javascript
-				this.Page.ClientScript.RegisterStartupScript(this.GetType(), "Title", "<script>window.top.document.title = '" + m_exec.GetTitle() + "';</script>");
+				this.Page.ClientScript.RegisterStartupScript(this.GetType(), "Title" + m_exec.GetTitle(), "<script>window.top.document.title = '" + m_exec.GetTitle() + "';</script>");
 
 				if (m_exec.GetJScript() != "")
-					this.Page.ClientScript.RegisterStartupScript(this.GetType(), "Application", m_exec.GetJScript());
+					this.Page.ClientScript.RegisterStartupScript(this.GetType(), "Application" + m_exec.GetJScript(), m_exec.GetJScript());
 			}
 
 			return bHandled;
