@@ -1,0 +1,301 @@
+// FENMERO stand-in (not the real server): one browser session on its own port. It keeps the
+// dialogs loaded in the session with their current texts and states, stores what each event
+// sends and runs the dialog file's actions for it.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Fenmero.Structs;
+
+namespace FenmeroServer
+{
+    class Session
+    {
+        const int FLAGS_HIDDEN = 0x00800000;
+        static readonly string[] FRAMES = { "M", "L", "T", "R", "B", "P" };
+        static readonly Dictionary<string, int> MSGBOX = new Dictionary<string, int> { { "ok", 0 }, { "okcancel", 1 }, { "yesno", 4 }, { "retrycancel", 5 } };
+        static readonly Dictionary<int, string> REPLY = new Dictionary<int, string> { { 1, "ok" }, { 2, "cancel" }, { 4, "retry" }, { 6, "yes" }, { 7, "no" } };
+
+        readonly string m_sDir;
+        readonly Dictionary<string, Dialog> m_dialogs = new Dictionary<string, Dialog>();
+        readonly object m_lock = new object();
+        TcpListener m_listener;
+        Dialog m_cur;
+        uint m_nNextId = 1;
+
+        // What one event does, collected while its actions run.
+        class Run
+        {
+            public Dialog Dlg;
+            public Event Ev = new Event();
+            public Stream Stream;
+            public byte[] Request;
+            public int TextsOfs;
+            public int Focus;
+            public string Script = "", Attrs = "", Reply = "", Error;
+            public LoadDesc Load;
+            public bool Quit, Abort;
+        }
+
+        public Session(string sDir)
+        {
+            m_sDir = sDir;
+        }
+
+        public int Start()
+        {
+            m_listener = new TcpListener(IPAddress.Loopback, 0);
+            m_listener.Start();
+            Thread t = new Thread(Accept);
+            t.IsBackground = true;
+            t.Start();
+            return ((IPEndPoint)m_listener.LocalEndpoint).Port;
+        }
+
+        void Accept()
+        {
+            try
+            {
+                while (true)
+                {
+                    TcpClient client = m_listener.AcceptTcpClient();
+                    Thread t = new Thread(() => Serve(client));
+                    t.IsBackground = true;
+                    t.Start();
+                }
+            }
+            catch (SocketException) { }     // the session ended
+            catch (ObjectDisposedException) { }
+        }
+
+        void Serve(TcpClient client)
+        {
+            using (client)
+            {
+                try
+                {
+                    NetworkStream stream = client.GetStream();
+                    while (true)
+                    {
+                        byte[] req = Wire.Read(stream);
+                        byte[] answer;
+                        lock (m_lock)
+                            answer = Handle(stream, req);
+                        if (answer == null)
+                            return;
+                        Wire.Write(stream, answer, false);
+                    }
+                }
+                catch (IOException) { }
+                catch (Exception e) { Console.Error.WriteLine("session: " + e); }
+            }
+        }
+
+        byte[] Handle(Stream stream, byte[] req)
+        {
+            ProtoFld p = new ProtoFld();
+            p.FromByte(req);
+            switch (p.nOpCode)
+            {
+                case (int)ProtoFld.enumProto.PROTO_LOAD:
+                    LoadDesc ld = new LoadDesc();
+                    ld.FromByte(req.Skip(p.nUnionVar).ToArray());
+                    return LoadAnswer(ld.sProgram.Trim());
+                case (int)ProtoFld.enumProto.PROTO_EVENT:
+                    return Event(stream, p, req);
+                case (int)ProtoFld.enumProto.PROTO_DISCONNECT:
+                    m_listener.Stop();
+                    return new ProtoFld().ToByte();
+                default:            // boot, unload
+                    return new ProtoFld().ToByte();
+            }
+        }
+
+        byte[] LoadAnswer(string sName)
+        {
+            Dialog dlg;
+            if (!m_dialogs.TryGetValue(sName, out dlg))
+            {
+                dlg = Dialog.Load(m_sDir, sName);
+                if (dlg == null)
+                    return WithText(new ProtoFld { nOpCode = 0xffff }, "no dialog " + sName);
+                dlg.Id = m_nNextId++;
+                m_dialogs[sName] = dlg;
+            }
+            m_cur = dlg;
+            return dlg.LoadAnswer();
+        }
+
+        static byte[] WithText(ProtoFld p, string sText)
+        {
+            return p.ToByte().Concat(Wire.Ansi(sText + "\0")).ToArray();
+        }
+
+        byte[] Event(Stream stream, ProtoFld p, byte[] req)
+        {
+            Run run = new Run { Stream = stream, Request = req, TextsOfs = p.nOffsetTexts };
+            run.Dlg = m_dialogs.Values.FirstOrDefault(d => d.Id == p.dwDlgID) ?? m_cur;
+            run.Ev.FromByte(req.Skip(ProtoFld.T_SIZE).Take(12).ToArray());
+            if (run.Dlg == null)
+                return new ProtoFld().ToByte();
+
+            // store what the browser sent; on WM_INITDIALOG the page's controls are not filled
+            // yet, so the server fills them and takes nothing from them
+            for (int i = 0; i < p.nControls && run.Ev.uiMsg != 0x110; i++)
+            {
+                ControlData cd = new ControlData();
+                cd.FromByte(req.Skip(p.nOffsetControls + i * ProtoFld.T_SIZE_OF_CONTROL).Take(ProtoFld.T_SIZE_OF_CONTROL).ToArray());
+                Ctrl c = run.Dlg.Find(cd.nCtrlID);
+                if (c == null)
+                    continue;
+                if (cd.nTextOffset >= 0 && c.Type != 18258)
+                    c.Text = Wire.Str(req, p.nOffsetTexts + cd.nTextOffset);
+                if ((cd.dwState & ProtoFld.FENMERO_STATE_INDEX) != 0)
+                    c.Value = (short)(cd.dwState >> 16);
+            }
+            if (run.Ev.uiMsg == 0x110)
+                run.Dlg.Ctrls.ForEach(c => Dirty.Add(c));
+
+            int nKey = run.Ev.uiMsg == 0x46C ? run.Ev.lp : run.Ev.wp & 0xffff;
+            foreach (Action a in run.Dlg.Actions.Where(a => a.Msg == run.Ev.uiMsg && (a.Filter < 0 || a.Filter == nKey)).ToList())
+            {
+                if (!Do(run, a) || run.Abort)
+                    break;
+            }
+            if (run.Abort)
+                return null;
+            if (run.Error != null)
+                return WithText(new ProtoFld { nOpCode = ProtoFld.OpCode.FENMERO_OP_SYSTEM << 16 }, run.Error);
+            if (run.Quit)
+                return new ProtoFld { nOpCode = ProtoFld.OpCode.FENMERO_OP_EXEC }.ToByte();
+            return EventAnswer(run);
+        }
+
+        // Controls changed since the last answer that carried controls.
+        readonly HashSet<Ctrl> Dirty = new HashSet<Ctrl>();
+
+        byte[] EventAnswer(Run run)
+        {
+            ProtoFld p = new ProtoFld { dwDlgID = run.Dlg.Id, nCtrlCurr = (short)run.Focus, nOffsetControls = ProtoFld.T_SIZE };
+            List<byte> records = new List<byte>();
+            List<byte> texts = new List<byte>();
+            // The record links and SystemTools send these with no controls on the page side:
+            // their answer carries none, and what they changed goes with the next answer.
+            if (run.Ev.uiMsg != 0x467 && run.Ev.uiMsg != 1127)
+            {
+                foreach (Ctrl c in run.Dlg.Ctrls.Where(c => Dirty.Contains(c)))
+                {
+                    records.AddRange(new ControlData { nCtrlID = c.Id, nTextOffset = texts.Count, dwState = Dialog.State(c), intype = (short)c.Intype }.ToByte());
+                    texts.AddRange(run.Dlg.AnswerText(c));
+                }
+                Dirty.Clear();
+                string sTags = "[[WINDOW]]" + run.Dlg.Title + "[[/WINDOW]]";
+                if (run.Script.Length > 0)
+                    sTags += "[[JSCRIPTFILE]]" + run.Script + "[[/JSCRIPTFILE]]";
+                if (run.Attrs.Length > 0)
+                    sTags += "[[JSCRIPTCTRL]]" + run.Attrs + "[[/JSCRIPTCTRL]]";
+                records.AddRange(new ControlData { nCtrlID = -9999, nTextOffset = texts.Count }.ToByte());
+                texts.AddRange(Wire.Ansi(sTags + "\0"));
+            }
+            p.nControls = records.Count / ProtoFld.T_SIZE_OF_CONTROL;
+            p.nOffsetTexts = ProtoFld.T_SIZE + records.Count;
+            List<byte> body = new List<byte>(p.ToByte());
+            body.AddRange(records);
+            body.AddRange(texts);
+            if (run.Load != null)
+            {
+                p.nExecItems = 1;
+                p.nExecCmd = body.Count;
+                body.AddRange(run.Load.ToByte());
+            }
+            byte[] b = body.ToArray();
+            p.ToByte().CopyTo(b, 0);
+            return b;
+        }
+
+        // Placeholders: {<id>} a control's text, {<id>.value} its state, {wp}, {lp}, {reply},
+        // {data} the text the event carries at offset lp (broadcast, device data).
+        string Expand(Run run, string s)
+        {
+            return Regex.Replace(s, @"\{(\w+)(\.value)?\}", m =>
+            {
+                string k = m.Groups[1].Value;
+                if (k == "wp") return run.Ev.wp.ToString();
+                if (k == "lp") return run.Ev.lp.ToString();
+                if (k == "reply") return run.Reply;
+                if (k == "data") return Wire.Str(run.Request, run.TextsOfs + run.Ev.lp);
+                Ctrl c = run.Dlg.Find(int.Parse(k));
+                return c == null ? "" : m.Groups[2].Success ? c.Value.ToString() : c.Text;
+            });
+        }
+
+        // A block call: the server asks the client in the middle of an event; returns its answer.
+        byte[] Call(Run run, ProtoFld p, byte[] data)
+        {
+            p.nUnionVar = ProtoFld.T_SIZE;
+            Wire.Write(run.Stream, p.ToByte().Concat(data).ToArray(), true);
+            return Wire.Read(run.Stream);
+        }
+
+        static byte[] Field(string s, int nSize)
+        {
+            byte[] b = new byte[nSize];
+            byte[] a = Wire.Ansi(s);
+            Array.Copy(a, b, Math.Min(a.Length, nSize - 1));
+            return b;
+        }
+
+        // Runs one action; false stops the event's remaining actions.
+        bool Do(Run run, Action a)
+        {
+            string[] w = a.Args.Split(new[] { ' ' }, 2);
+            string sRest = Expand(run, w.Length > 1 ? w[1] : "");
+            Ctrl c = null;
+            int nId;
+            if (int.TryParse(w[0], out nId))
+            {
+                c = run.Dlg.Find(nId);
+                if (c != null)
+                    Dirty.Add(c);
+            }
+            ProtoFld p = new ProtoFld();
+            switch (a.Verb)
+            {
+                case "settext": c.Text = sRest; break;
+                case "setvalue": c.Value = int.Parse(sRest); break;
+                case "inc": int n; int.TryParse(c.Text, out n); c.Text = (n + 1).ToString(); break;
+                case "hide": c.Hidden = true; break;
+                case "show": c.Hidden = false; break;
+                case "disable": c.Disabled = true; break;
+                case "enable": c.Disabled = false; break;
+                case "focus": run.Focus = nId; break;
+                case "attr": run.Attrs += "[[CTRLID=" + nId + "]]" + sRest; break;
+                case "rows": c.Rows = sRest.Split(';').Select(r => r.Split('|')).ToList(); break;
+                case "title": run.Dlg.Title = Expand(run, a.Args); break;
+                case "script": run.Script += Expand(run, a.Args); break;
+                case "load":
+                    run.Load = new LoadDesc { szProgram = w[0].ToCharArray(), szArg = sRest.ToCharArray() };
+                    break;
+                case "cascade":
+                    string[] size = sRest.Split(' ');
+                    run.Load = new LoadDesc { dwFlags = (int)ProtoFld.LoadFlags.LF_DLGCASCADE, szProgram = w[0].ToCharArray(), szArg = new char[0], szSpecs = ("width=" + size[0] + ",height=" + size[1]).ToCharArray() };
+                    break;
+                case "syserror": run.Error = Expand(run, a.Args); break;
+                case "quit": run.Quit = true; break;
+                case "stopunless": return run.Reply == a.Args.Trim();
+                case "msgbox":
+                    p.nOpCode = (int)ProtoFld.enumControl.MSGBOX_CTRL;
+                    ProtoFld reply = new ProtoFld();
+                    reply.FromByte(Call(run, p, BitConverter.GetBytes(MSGBOX[w[0]]).Concat(Wire.Ansi(sRest + "\0")).ToArray()));
+                    run.Reply = REPLY.ContainsKey(reply.nCtrlCurr) ? REPLY[reply.nCtrlCurr] : "";
+                    break;
+            }
+            return true;
+        }
+    }
+}

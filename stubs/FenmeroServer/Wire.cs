@@ -1,0 +1,66 @@
+// FENMERO stand-in (not the real server): packet framing of the session ports.
+using System;
+using System.IO;
+using System.Net.Sockets;
+using System.Text;
+
+namespace FenmeroServer
+{
+    static class Wire
+    {
+        const string KEY = "CRYPT_KEY_PLACEHOLDER";
+        public const byte FLAG_CRYPT = 0x02;
+        public const byte FLAG_BLOCKCALL = 0x20;
+
+        public static byte[] ReadFully(Stream s, int n)
+        {
+            byte[] b = new byte[n];
+            int nRead = 0;
+            while (nRead < n)
+            {
+                int r = s.Read(b, nRead, n - nRead);
+                if (r <= 0)
+                    throw new EndOfStreamException();
+                nRead += r;
+            }
+            return b;
+        }
+
+        // Client to server: byte 0 flags, bytes 1-7 the body length; the body encrypted.
+        public static byte[] Read(Stream s)
+        {
+            byte[] header = ReadFully(s, 8);
+            int nLen = int.Parse(Encoding.ASCII.GetString(header, 1, 7));
+            byte[] body = ReadFully(s, nLen);
+            if ((header[0] & FLAG_CRYPT) != 0)
+                new Fenmero.Crypt.Crypt(KEY.ToCharArray()).DoCrypt(body, body.Length, Fenmero.Crypt.Crypt.CR_DECRYPT);
+            return body;
+        }
+
+        // Server to client: the same header, but the digits count the header too.
+        public static void Write(Stream s, byte[] body, bool bBlockCall)
+        {
+            byte[] packet = new byte[8 + body.Length];
+            Encoding.ASCII.GetBytes(packet.Length.ToString().PadLeft(8, '0')).CopyTo(packet, 0);
+            packet[0] = (byte)(FLAG_CRYPT | (bBlockCall ? FLAG_BLOCKCALL : 0));
+            byte[] crypted = (byte[])body.Clone();
+            new Fenmero.Crypt.Crypt(KEY.ToCharArray()).DoCrypt(crypted, crypted.Length, Fenmero.Crypt.Crypt.CR_ENCRYPT);
+            crypted.CopyTo(packet, 8);
+            s.Write(packet, 0, packet.Length);
+        }
+
+        // Texts go one byte per character (Latin-1), as CvtAnsiToString reads them.
+        public static byte[] Ansi(string s)
+        {
+            byte[] b = new byte[s.Length];
+            for (int i = 0; i < s.Length; i++)
+                b[i] = (byte)s[i];
+            return b;
+        }
+
+        public static string Str(byte[] b, int ofs)
+        {
+            return Fenmero.Structs.WireField.GetStr(b, ofs, -1);
+        }
+    }
+}
