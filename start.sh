@@ -2,7 +2,7 @@
 # Builds the site and the FENMERO stand-in, starts the stand-in, Mono's FastCGI server and an
 # nginx in front of it on loopback, prints the address and runs until stopped (Ctrl-C / TERM).
 # WEB_PORT (default 8080) and FCGI_PORT (default 9000) choose the ports; RUN_DIR where the
-# nginx config, pid files and logs go.
+# nginx config, pid files and logs go; NO_BUILD=1 starts what is built.
 set -euo pipefail
 top=$(cd "$(dirname "$0")" && pwd)
 web_port=${WEB_PORT:-8080}
@@ -11,8 +11,8 @@ run_dir=${RUN_DIR:-$(mktemp -d /tmp/quararix.XXXXXX)}
 site="$top/src/QUARARIX"
 mkdir -p "$run_dir"
 
-dotnet build "$site/QUARARIX.csproj" -nologo -v q >"$run_dir/build.log" 2>&1 || { cat "$run_dir/build.log"; exit 1; }
-if [ -f "$top/stubs/FenmeroServer/FenmeroServer.csproj" ]; then
+if [ -z "${NO_BUILD:-}" ]; then
+  dotnet build "$site/QUARARIX.csproj" -nologo -v q >"$run_dir/build.log" 2>&1 || { cat "$run_dir/build.log"; exit 1; }
   dotnet build "$top/stubs/FenmeroServer/FenmeroServer.csproj" -nologo -v q >>"$run_dir/build.log" 2>&1 || { cat "$run_dir/build.log"; exit 1; }
 fi
 
@@ -26,12 +26,10 @@ stop() {
 trap stop EXIT INT TERM
 
 export MONO_IOMAP=all
-if [ -f "$top/stubs/FenmeroServer/bin/FenmeroServer.exe" ]; then
-  fenmero_port=$(sed -n 's/^port=\([0-9]*\).*/\1/p' "$site/settings.ini")
-  mono "$top/stubs/FenmeroServer/bin/FenmeroServer.exe" "$fenmero_port" "$top/stubs/dialogs" ${FENMERO_ARGS:-} \
-    >"$run_dir/fenmero.log" 2>&1 &
-  pids+=($!)
-fi
+fenmero_port=$(sed -n 's/^port=\([0-9]*\).*/\1/p' "$site/settings.ini")
+mono "$top/stubs/FenmeroServer/bin/FenmeroServer.exe" "$fenmero_port" "$top/stubs/dialogs" \
+  >"$run_dir/fenmero.log" 2>&1 &
+pids+=($!)
 
 fastcgi-mono-server4 /applications=/:"$site/" /socket=tcp:127.0.0.1:"$fcgi_port" \
   >"$run_dir/fastcgi.log" 2>&1 &
