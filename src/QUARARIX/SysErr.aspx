@@ -1,6 +1,7 @@
 <%@ Page Language="c#" Inherits="QUARARIX.SysErr" AutoEventWireup="false" %>
 <html>
 <head>
+<meta http-equiv="Content-Type" content="text/html; charset=utf-8">
 <title>QUARARIX - fel</title>
 <link href="css/menupc.css" type="text/css" rel="stylesheet">
 </head>

@@ -1,6 +1,7 @@
 <%@ Page Language="c#" Inherits="QUARARIX.MainForm" AutoEventWireup="false" EnableViewState="false" EnableEventValidation="false" %>
 <html>
 <head>
+<meta http-equiv="Content-Type" content="text/html; charset=utf-8">
 <title>QUARARIX</title>
 <meta name="viewport" content="width=device-width">
 <asp:Literal id="litStyle" runat="server" />
