@@ -1253,7 +1253,7 @@ namespace QUARARIX
 			// A system opcode in the high word carries an error message instead of control data,
 			// so parsing stops here.
 			if(PackStruct.HIWORD((uint)pRes.nOpCode) == ProtoFld.OpCode.FENMERO_OP_SYSTEM) {
-				Global.m_cCommon[sessionIdx].m_session.m_c.m_sErrMsg = pRes.GetErrMsg(btResult);
+				Global.m_cCommon[sessionIdx].m_session.SetErrorString(pRes.GetErrMsg(btResult));
 				return(-1);
 			}
 			if(!Global.m_cCommon[sessionIdx].m_session.m_bDoMsgBox && pRes.nOpCode == ProtoFld.OpCode.FENMERO_OP_EXEC) {
