@@ -31,7 +31,11 @@ mono "$top/stubs/FenmeroServer/bin/FenmeroServer.exe" "$fenmero_port" "$top/stub
   >"$run_dir/fenmero.log" 2>&1 &
 pids+=($!)
 
-fastcgi-mono-server4 /applications=/:"$site/" /socket=tcp:127.0.0.1:"$fcgi_port" \
+# The site runs from a lower-case path: GetFile lower-cases the web folder's path, and Mono
+# (unlike Windows) matches file names by case.
+web_root=/tmp/quararix-site-$web_port
+ln -sfn "$site" "$web_root"
+fastcgi-mono-server4 /applications=/:"$web_root/" /socket=tcp:127.0.0.1:"$fcgi_port" \
   >"$run_dir/fastcgi.log" 2>&1 &
 pids+=($!)
 
@@ -51,7 +55,7 @@ http {
   client_max_body_size 20m;
   server {
     listen 127.0.0.1:$web_port;
-    root $site;
+    root $web_root;
     location / {
       include /etc/nginx/fastcgi_params;
       fastcgi_param PATH_INFO "";

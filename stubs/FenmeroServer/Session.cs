@@ -69,8 +69,7 @@ namespace FenmeroServer
                     t.Start();
                 }
             }
-            catch (SocketException) { }     // the session ended
-            catch (ObjectDisposedException) { }
+            catch (Exception) { }       // the session ended: its listener is stopped
         }
 
         void Serve(TcpClient client)
@@ -288,6 +287,59 @@ namespace FenmeroServer
                 case "syserror": run.Error = Expand(run, a.Args); break;
                 case "quit": run.Quit = true; break;
                 case "stopunless": return run.Reply == a.Args.Trim();
+                case "frame":           // frame <letter> <size|*> <dialog>
+                case "framecmd":        // framecmd <letter> <address>
+                    string[] fw = sRest.Split(new[] { ' ' }, 2);
+                    p.nOpCode = (int)(a.Verb == "frame" ? ProtoFld.enumControl.SETFRAMES_CTRL_SET : ProtoFld.enumControl.SETFRAMES_CTRL_CLR);
+                    p.nCtrlCurr = (short)Array.IndexOf(FRAMES, w[0]);
+                    p.nCtrlNext = (short)(a.Verb == "frame" && fw[0] != "*" ? int.Parse(fw[0]) : -1);
+                    Call(run, p, Wire.Ansi((a.Verb == "frame" ? (fw.Length > 1 ? fw[1] : "") : sRest) + "\0"));
+                    break;
+                case "settimer":
+                    p.nOpCode = (int)ProtoFld.enumControl.SET_TIMER;
+                    p.nExecItems = int.Parse(w[0]);
+                    Call(run, p, new byte[0]);
+                    break;
+                case "killtimer":
+                    p.nOpCode = (int)ProtoFld.enumControl.CLR_TIMER;
+                    Call(run, p, new byte[0]);
+                    break;
+                case "getparam":        // getparam <id> <name>: the answer becomes the control's text
+                    p.nOpCode = (int)ProtoFld.enumControl.GETPARAM_CTRL;
+                    byte[] param = Call(run, p, Field(sRest, 250));
+                    c.Text = BitConverter.ToInt32(param, 0) == (int)ProtoFld.enumGetControl.GETCON_NO_PARAM ? "(saknas)" : Wire.Str(param, ProtoFld.T_SIZE);
+                    break;
+                case "setparam":        // setparam <width|fontsize> <value>
+                    p.nOpCode = (int)ProtoFld.enumControl.SETPARAM_CTRL;
+                    p.nCtrlCurr = (short)(w[0] == "width" ? ProtoFld.enumSetControl.SETCON_PHONEWIDTH : ProtoFld.enumSetControl.SETCON_FONTSIZE);
+                    Call(run, p, Field(sRest, 250));
+                    break;
+                case "getfile":         // getfile <id> <file>: the file's content becomes the control's text
+                    p.nOpCode = (int)ProtoFld.enumControl.GETFILE_CTRL;
+                    byte[] file = Call(run, p, Field(sRest, 260));
+                    ProtoFld fp = new ProtoFld();
+                    fp.FromByte(file);
+                    c.Text = fp.nCtrlCurr == 0 ? Fenmero.MemOp.CvtAnsiToString.Cvt(file.Skip(88).Take(fp.nExecItems).ToArray()) : "Fel " + fp.nCtrlCurr;
+                    break;
+                case "putfile":         // putfile <file> <text>
+                    byte[] data = Wire.Ansi(sRest);
+                    p.nOpCode = (int)ProtoFld.enumControl.PUTFILE_CTRL;
+                    p.nExecItems = data.Length;
+                    Call(run, p, new byte[8].Concat(Field(w[0], 260)).Concat(data).ToArray());
+                    break;
+                case "shutdown":
+                    p.nOpCode = (int)ProtoFld.enumControl.SHUT_DOWN_CTRL;
+                    Call(run, p, Field("", 250));
+                    break;
+                case "serverinf":       // serverinf <a> <b> <c>: the client reports it and hangs up
+                    string[] codes = a.Args.Split(' ');
+                    p.nOpCode = (int)ProtoFld.enumControl.SERVER_INF;
+                    p.nCtrlCurr = short.Parse(codes[0]);
+                    p.nCtrlNext = short.Parse(codes[1]);
+                    p.nCtrlPrev = short.Parse(codes[2]);
+                    Wire.Write(run.Stream, p.ToByte(), true);
+                    run.Abort = true;
+                    break;
                 case "msgbox":
                     p.nOpCode = (int)ProtoFld.enumControl.MSGBOX_CTRL;
                     ProtoFld reply = new ProtoFld();

@@ -53,6 +53,7 @@ control 91 button x=5 y=416 cx=60 cy=14 flags=0x2008 text=Nästa dialog
 control 92 button x=70 y=416 cx=60 cy=14 flags=0x2008 text=Nytt fönster
 control 93 button x=160 y=416 cx=60 cy=14 flags=0x2008 text=Positioner
 control 94 button x=230 y=416 cx=60 cy=14 flags=0x2008 text=Dölj
+control 95 button x=5 y=432 cx=60 cy=14 flags=0x2008 text=Serveranrop
 
 on command 13 settext 15 Hej {12}!
 on command 13 title Hej {12}
@@ -73,3 +74,4 @@ on select 40 settext 90 Flik: {40.value}
 on command 91 load second.d
 on command 92 cascade second.d 400 300
 on command 93 load abspos.d
+on command 95 load tools.d
