@@ -741,6 +741,8 @@ namespace QUARARIX
 
 			CreateRows(m_sItems, m_nCurPage - 1);
 			
+			CreateSum(m_sItems, m_nCurPage - 1);
+
 			CreateFoot(m_sItems, m_nCurPage - 1);
 			
 			return true;

@@ -968,6 +968,7 @@ namespace QUARARIX
             }
             m_tab.Rows.Clear();
             CreateRows(m_sItems,m_nCurPage-1);
+            CreateFoot(m_sItems,m_nCurPage-1);
             return true;
         }
 
