@@ -178,6 +178,7 @@ namespace QUARARIX
 
 				// output DlgId
 				DlgId.Value = m_dwDlgID.ToString();
+				CheckPageValidate(DlgId.Value, nSessionIndex);
 
 				ExecPDAOptimize();
 				ExecFrameCmd();
@@ -815,7 +816,6 @@ namespace QUARARIX
 					return;
 
 
-                if (!Global.m_cCommon[Global.GetSessionIndex()].m_session.m_bPhoneDevice)
                 {
 				    if ((theBtn.ID.Substring(0, 1) == "P") ||(theBtn.ID.Substring(0, 1) == "F")||(theBtn.ID.Substring(0, 1) == "N") || (theBtn.ID.Substring(0, 1) == "X") || (theBtn.ID.Substring(0, 1) == "Y"))
                     {
@@ -828,7 +828,10 @@ namespace QUARARIX
 				        ExecuteEvent(m_dwDlgID, m_controls, 0, 0, 0);
 
 				        // Directly go the correct page
-				        ((ListControl)m_controls[i].control).SetPage(nPage);
+				        if (Global.m_cCommon[Global.GetSessionIndex()].m_session.m_bPhoneDevice)
+				            ((ListControlMob)m_controls[i].control).SetPage(nPage);
+				        else
+				            ((ListControl)m_controls[i].control).SetPage(nPage);
                     }
                 }
 
@@ -886,7 +889,10 @@ namespace QUARARIX
 				ExecuteEvent(m_dwDlgID, m_controls, 0, 0, 0);
 
 				// Directly go the correct page
-				((ListControl)m_controls[i].control).SetPage(nPage);
+				if (Global.m_cCommon[Global.GetSessionIndex()].m_session.m_bPhoneDevice)
+					((ListControlMob)m_controls[i].control).SetPage(nPage);
+				else
+					((ListControl)m_controls[i].control).SetPage(nPage);
 
 			}
 		}
