@@ -188,7 +188,7 @@ namespace QUARARIX
 
                                 HandleFont(controls[ii], h.Font);
                             }
-                            else if ((Global.m_cCommon[nSes].m_session.m_bPhoneDevice) && ((controls[ii].dwFlags1 & 0x2000) != 0x2000))
+                            else if ((Global.m_cCommon[nSes].m_session.m_bPhoneDevice) && ((controls[ii].dwFlags1 & 0x2000) == 0x2000))
                             {
                                 l = new Label();
                                 uint x = 0;
