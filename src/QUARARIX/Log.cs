@@ -57,6 +57,7 @@ namespace QUARARIX
 					// a null writer.
 					if (!di.Exists)
 						di.Create();
+					di.Refresh();
 
 					if (di.Exists)        // log directory exists, create file
 						fOut = File.CreateText(buf);
@@ -100,6 +101,7 @@ namespace QUARARIX
 				DirectoryInfo di = new DirectoryInfo(sDir);
 				if (!di.Exists)
 					di.Create();
+				di.Refresh();
 
 				if (di.Exists)        // log directory exists, create file
 					fOut = File.CreateText(buf);
