@@ -61,6 +61,7 @@ namespace FenmeroServer
         public string Name;
         public uint Id;
         public string Title = "";
+        public string Args = "";
         public bool Flow = true;
         public int Color;
         public string Image = "";
@@ -137,9 +138,13 @@ namespace FenmeroServer
                         break;
                     case "control":
                         Dictionary<string, string> k = Keys(w.Length > 3 ? w[3] : "");
+                        int nType = TYPES.ContainsKey(w[2]) ? TYPES[w[2]] : Num(w[2]);
+                        // a list control without value= has no row selected: -2 on the wire
+                        if (nType == 18258 && !k.ContainsKey("value"))
+                            k["value"] = "-2";
                         dlg.Ctrls.Add(new Ctrl
                         {
-                            Id = Num(w[1]), Type = TYPES.ContainsKey(w[2]) ? TYPES[w[2]] : Num(w[2]),
+                            Id = Num(w[1]), Type = nType,
                             X = Get(k, "x"), Y = Get(k, "y"), Cx = Get(k, "cx"), Cy = Get(k, "cy"), Parent = Get(k, "parent"),
                             Flags = Get(k, "flags"), Fg = Get(k, "fg"), Bg = Get(k, "bg"), Font = Get(k, "font"),
                             Value = Get(k, "value"), Intype = Get(k, "intype"), Hidden = Get(k, "hidden") == 1,

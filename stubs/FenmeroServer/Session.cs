@@ -18,6 +18,7 @@ namespace FenmeroServer
     {
         const int FLAGS_HIDDEN = 0x00800000;
         static readonly string[] FRAMES = { "M", "L", "T", "R", "B", "P" };
+        static readonly int[] STATE_TYPES = { 22594, 21058, 17488, 17218, 17221, 19522, 18258 };
         static readonly Dictionary<string, int> MSGBOX = new Dictionary<string, int> { { "ok", 0 }, { "okcancel", 1 }, { "yesno", 4 }, { "retrycancel", 5 } };
         static readonly Dictionary<int, string> REPLY = new Dictionary<int, string> { { 1, "ok" }, { 2, "cancel" }, { 4, "retry" }, { 6, "yes" }, { 7, "no" } };
 
@@ -104,7 +105,7 @@ namespace FenmeroServer
                 case (int)ProtoFld.enumProto.PROTO_LOAD:
                     LoadDesc ld = new LoadDesc();
                     ld.FromByte(req.Skip(p.nUnionVar).ToArray());
-                    return LoadAnswer(ld.sProgram.Trim());
+                    return LoadAnswer(ld.sProgram.Trim(), ld.sArgs);
                 case (int)ProtoFld.enumProto.PROTO_EVENT:
                     return Event(stream, p, req);
                 case (int)ProtoFld.enumProto.PROTO_DISCONNECT:
@@ -115,7 +116,7 @@ namespace FenmeroServer
             }
         }
 
-        byte[] LoadAnswer(string sName)
+        byte[] LoadAnswer(string sName, string sArgs)
         {
             Dialog dlg;
             if (!m_dialogs.TryGetValue(sName, out dlg))
@@ -127,6 +128,7 @@ namespace FenmeroServer
                 m_dialogs[sName] = dlg;
             }
             m_cur = dlg;
+            dlg.Args = sArgs;
             return dlg.LoadAnswer();
         }
 
@@ -157,8 +159,6 @@ namespace FenmeroServer
                 if ((cd.dwState & ProtoFld.FENMERO_STATE_INDEX) != 0)
                     c.Value = (short)(cd.dwState >> 16);
             }
-            if (run.Ev.uiMsg == 0x110)
-                run.Dlg.Ctrls.ForEach(c => Dirty.Add(c));
 
             int nKey = run.Ev.uiMsg == 0x46C ? run.Ev.lp : run.Ev.wp & 0xffff;
             foreach (Action a in run.Dlg.Actions.Where(a => a.Msg == run.Ev.uiMsg && (a.Filter < 0 || a.Filter == nKey)).ToList())
@@ -187,6 +187,10 @@ namespace FenmeroServer
             // their answer carries none, and what they changed goes with the next answer.
             if (run.Ev.uiMsg != 0x467 && run.Ev.uiMsg != 1127)
             {
+                // The page draws texts from the load; every answer but device data brings what
+                // the load cannot carry: states, items and dates, disabled controls, input types.
+                if (run.Ev.uiMsg != 0x46D)
+                    run.Dlg.Ctrls.Where(c => STATE_TYPES.Contains(c.Type) || c.Hidden || c.Disabled || c.Intype != 0).ToList().ForEach(c => Dirty.Add(c));
                 foreach (Ctrl c in run.Dlg.Ctrls.Where(c => Dirty.Contains(c)))
                 {
                     records.AddRange(new ControlData { nCtrlID = c.Id, nTextOffset = texts.Count, dwState = Dialog.State(c), intype = (short)c.Intype }.ToByte());
@@ -198,8 +202,11 @@ namespace FenmeroServer
                     sTags += "[[JSCRIPTFILE]]" + run.Script + "[[/JSCRIPTFILE]]";
                 if (run.Attrs.Length > 0)
                     sTags += "[[JSCRIPTCTRL]]" + run.Attrs + "[[/JSCRIPTCTRL]]";
-                records.AddRange(new ControlData { nCtrlID = -9999, nTextOffset = texts.Count }.ToByte());
-                texts.AddRange(Wire.Ansi(sTags + "\0"));
+                if (run.Ev.uiMsg != 0x46D)      // device data goes back as a list of control texts
+                {
+                    records.AddRange(new ControlData { nCtrlID = -9999, nTextOffset = texts.Count }.ToByte());
+                    texts.AddRange(Wire.Ansi(sTags + "\0"));
+                }
             }
             p.nControls = records.Count / ProtoFld.T_SIZE_OF_CONTROL;
             p.nOffsetTexts = ProtoFld.T_SIZE + records.Count;
@@ -218,7 +225,8 @@ namespace FenmeroServer
         }
 
         // Placeholders: {<id>} a control's text, {<id>.value} its state, {wp}, {lp}, {reply},
-        // {data} the text the event carries at offset lp (broadcast, device data).
+        // {args} the arguments the dialog was loaded with,
+        // {data} the text the page added for the event (broadcast, device data): the last one.
         string Expand(Run run, string s)
         {
             return Regex.Replace(s, @"\{(\w+)(\.value)?\}", m =>
@@ -227,7 +235,10 @@ namespace FenmeroServer
                 if (k == "wp") return run.Ev.wp.ToString();
                 if (k == "lp") return run.Ev.lp.ToString();
                 if (k == "reply") return run.Reply;
-                if (k == "data") return Wire.Str(run.Request, run.TextsOfs + run.Ev.lp);
+                if (k == "args") return run.Dlg.Args;
+                if (k == "data")
+                    return Encoding.GetEncoding(28591).GetString(run.Request, run.TextsOfs, Math.Max(0, run.Request.Length - run.TextsOfs))
+                        .Split('\0').LastOrDefault(x => x.Length > 0) ?? "";
                 Ctrl c = run.Dlg.Find(int.Parse(k));
                 return c == null ? "" : m.Groups[2].Success ? c.Value.ToString() : c.Text;
             });
@@ -326,6 +337,12 @@ namespace FenmeroServer
                     p.nOpCode = (int)ProtoFld.enumControl.PUTFILE_CTRL;
                     p.nExecItems = data.Length;
                     Call(run, p, new byte[8].Concat(Field(w[0], 260)).Concat(data).ToArray());
+                    break;
+                case "dispatch":        // the browser side names the dialog to start (small devices: asppda.d)
+                    p.nOpCode = (int)ProtoFld.enumControl.GETPARAM_CTRL;
+                    string sDlg = Wire.Str(Call(run, p, Field("dlg", 250)), ProtoFld.T_SIZE).Trim();
+                    if (sDlg.Length > 0 && sDlg != run.Dlg.Name && File.Exists(Path.Combine(m_sDir, Path.GetFileName(sDlg))))
+                        run.Load = new LoadDesc { szProgram = sDlg.ToCharArray(), szArg = new char[0] };
                     break;
                 case "shutdown":
                     p.nOpCode = (int)ProtoFld.enumControl.SHUT_DOWN_CTRL;

@@ -54,6 +54,7 @@ control 92 button x=70 y=416 cx=60 cy=14 flags=0x2008 text=Nytt fönster
 control 93 button x=160 y=416 cx=60 cy=14 flags=0x2008 text=Positioner
 control 94 button x=230 y=416 cx=60 cy=14 flags=0x2008 text=Dölj
 control 95 button x=5 y=432 cx=60 cy=14 flags=0x2008 text=Serveranrop
+control 96 button x=70 y=432 cx=60 cy=14 flags=0x2008 text=Listor
 
 on command 13 settext 15 Hej {12}!
 on command 13 title Hej {12}
@@ -75,3 +76,8 @@ on command 91 load second.d
 on command 92 cascade second.d 400 300
 on command 93 load abspos.d
 on command 95 load tools.d
+on command 96 load lists.d
+on init dispatch
+on broadcast settext 90 Broadcast: {data}
+on device 7 settext 90 Enhet: {data}
+on flags settext 90 Generiska flaggor: {wp}
