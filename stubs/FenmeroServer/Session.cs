@@ -260,7 +260,14 @@ namespace FenmeroServer
             return b;
         }
 
-        // Runs one action; false stops the event's remaining actions.
+        // Runs one action; false stops the event's remaining actions. Actions:
+        //   settext <id> <text>, setvalue <id> <n>, inc <id>, hide|show|enable|disable <id>,
+        //   focus <id>, attr <id> <name>=<value>, rows <id> <cell>|<cell>;<row>..., title <text>,
+        //   script <js>, load <dialog> [args], cascade <dialog> <width> <height>, syserror <text>,
+        //   quit, msgbox <ok|okcancel|yesno|retrycancel> <text>, stopunless <reply>,
+        //   frame <M|L|T|R|B> <size|*> <dialog>, framecmd <letter> <address>, settimer <ms>,
+        //   killtimer, getparam <id> <name>, setparam <width|fontsize> <value>,
+        //   getfile <id> <file>, putfile <file> <text>, dispatch, shutdown, serverinf <a> <b> <c>
         bool Do(Run run, Action a)
         {
             string[] w = a.Args.Split(new[] { ' ' }, 2);
