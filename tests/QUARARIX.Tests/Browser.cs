@@ -12,6 +12,16 @@ namespace QUARARIX.Tests
     {
         public static readonly string Base = Environment.GetEnvironmentVariable("QUARARIX_URL") ?? "http://127.0.0.1:8480/";
         public const string DESKTOP = "Mozilla/5.0 (X11; Linux x86_64) AppleWebKit/537.36 Chrome/120.0 Safari/537.36";
+        public const string PDA = "Mozilla/4.0 (compatible; MSIE 6.0; Windows CE; IEMobile 7.11)";
+        public const string PHONE = "Mozilla/5.0 (Linux; Android 13; Pixel 7) AppleWebKit/537.36 Chrome/120.0 Mobile Safari/537.36";
+
+        // Form fields from name, value pairs.
+        public static Dictionary<string, string> F(params string[] kv)
+        {
+            Dictionary<string, string> d = new Dictionary<string, string>();
+            for (int i = 0; i < kv.Length; i += 2) d[kv[i]] = kv[i + 1];
+            return d;
+        }
 
         public readonly CookieContainer Cookies = new CookieContainer();
         readonly HttpClient m_client;

@@ -1,18 +1,12 @@
 using System.Collections.Generic;
 using Xunit;
+using static QUARARIX.Tests.Browser;
 
 namespace QUARARIX.Tests
 {
     // Jobs 5, 6, 7, 10 and a missing dialog, over HTTP against the site and the stand-in.
     public class DialogTests
     {
-        static Dictionary<string, string> F(params string[] kv)
-        {
-            Dictionary<string, string> d = new Dictionary<string, string>();
-            for (int i = 0; i < kv.Length; i += 2) d[kv[i]] = kv[i + 1];
-            return d;
-        }
-
         [Fact]
         public void StartDialogDrawsEveryControlKind()
         {

@@ -1,14 +1,12 @@
 using System.Net;
 using Xunit;
+using static QUARARIX.Tests.Browser;
 
 namespace QUARARIX.Tests
 {
     // Jobs 1-4: the entry pages pick the page or the start address from the user agent.
     public class EntryTests
     {
-        const string PDA = "Mozilla/4.0 (compatible; MSIE 6.0; Windows CE; IEMobile 7.11)";
-        const string MOBILE = "Mozilla/5.0 (Linux; Android 13; Pixel 7) AppleWebKit/537.36 Chrome/120.0 Mobile Safari/537.36";
-
         [Fact]
         public void DefaultServesTheFramesetOnAPcAndThePdaPageOnAPda()
         {
@@ -39,7 +37,7 @@ namespace QUARARIX.Tests
             pda.Get("default.aspx?reconnect=1");
             Assert.EndsWith("/quararix.aspx?dlg=asppda.d", pda.Url);
 
-            Browser phone = new Browser(MOBILE, false);
+            Browser phone = new Browser(PHONE, false);
             phone.Get("defphone.aspx?reconnect=1");
             Assert.EndsWith("/quararix.aspx?dlg=htlogin.d", phone.Url);
         }
@@ -67,7 +65,7 @@ namespace QUARARIX.Tests
             Assert.Contains("mobiltelefoner", b.Get("defphone.aspx"));
             Assert.Contains("surfplattor", b.Get("defphone.aspx?tablet=1"));
 
-            Browser phone = new Browser(MOBILE, false);
+            Browser phone = new Browser(PHONE, false);
             phone.Get("defphone.aspx?dlg=second.d");
             Assert.EndsWith("/quararix.aspx?dlg=second.d", phone.Url);
             phone.Get("defphone.aspx");

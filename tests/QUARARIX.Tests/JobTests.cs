@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using Xunit;
+using static QUARARIX.Tests.Browser;
 
 namespace QUARARIX.Tests
 {
@@ -9,16 +10,6 @@ namespace QUARARIX.Tests
     // tools, stale pages, the session log and the PDA and phone modes.
     public class JobTests
     {
-        const string PDA = "Mozilla/4.0 (compatible; MSIE 6.0; Windows CE; IEMobile 7.11)";
-        const string PHONE = "Mozilla/5.0 (Linux; Android 13; Pixel 7) AppleWebKit/537.36 Chrome/120.0 Mobile Safari/537.36";
-
-        static Dictionary<string, string> F(params string[] kv)
-        {
-            Dictionary<string, string> d = new Dictionary<string, string>();
-            for (int i = 0; i < kv.Length; i += 2) d[kv[i]] = kv[i + 1];
-            return d;
-        }
-
         static string ListText(Browser b, string sId)
         {
             string p = b.Page.Substring(b.Page.IndexOf("id=\"" + sId + "\""));
