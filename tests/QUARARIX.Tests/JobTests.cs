@@ -211,6 +211,10 @@ namespace QUARARIX.Tests
                 Assert.Equal("Rad 3", b.Text("KR2"));
                 b.Click("LC8$P8_2");
                 Assert.Contains("Sid 2 av 2", ListText(b, "LC8_F8"));
+                b.Get("quararix.aspx?dlg=nosuch.d&phone=true");
+                Assert.Contains("DefPhone.aspx?reconnect=1", b.Tag("ReLogin1"));
+                b.Get("DefPhone.aspx?reconnect=1");
+                Assert.Equal("Start:", b.Text("KR2").Trim());      // a new session starts htlogin.d again
 
                 Browser w = new Browser(PHONE);
                 w.Get("quararix.aspx");
