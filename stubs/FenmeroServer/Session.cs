@@ -16,7 +16,6 @@ namespace FenmeroServer
 {
     class Session
     {
-        const int FLAGS_HIDDEN = 0x00800000;
         static readonly string[] FRAMES = { "M", "L", "T", "R", "B", "P" };
         static readonly int[] STATE_TYPES = { 22594, 21058, 17488, 17218, 17221, 19522, 18258 };
         static readonly Dictionary<string, int> MSGBOX = new Dictionary<string, int> { { "ok", 0 }, { "okcancel", 1 }, { "yesno", 4 }, { "retrycancel", 5 } };
@@ -28,6 +27,8 @@ namespace FenmeroServer
         TcpListener m_listener;
         Dialog m_cur;
         uint m_nNextId = 1;
+        // Controls changed since the last answer that carried controls.
+        readonly HashSet<Ctrl> Dirty = new HashSet<Ctrl>();
 
         // What one event does, collected while its actions run.
         class Run
@@ -174,9 +175,6 @@ namespace FenmeroServer
                 return new ProtoFld { nOpCode = ProtoFld.OpCode.FENMERO_OP_EXEC }.ToByte();
             return EventAnswer(run);
         }
-
-        // Controls changed since the last answer that carried controls.
-        readonly HashSet<Ctrl> Dirty = new HashSet<Ctrl>();
 
         byte[] EventAnswer(Run run)
         {
