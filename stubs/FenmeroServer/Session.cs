@@ -109,10 +109,14 @@ namespace FenmeroServer
                     return LoadAnswer(ld.sProgram.Trim(), ld.sArgs);
                 case (int)ProtoFld.enumProto.PROTO_EVENT:
                     return Event(stream, p, req);
+                case (int)ProtoFld.enumProto.PROTO_UNLOAD:
+                    foreach (Dialog d in m_dialogs.Values.Where(d => d.Id == p.dwDlgID).ToList())
+                        m_dialogs.Remove(d.Name);
+                    return new ProtoFld().ToByte();
                 case (int)ProtoFld.enumProto.PROTO_DISCONNECT:
                     m_listener.Stop();
                     return new ProtoFld().ToByte();
-                default:            // boot, unload
+                default:            // boot
                     return new ProtoFld().ToByte();
             }
         }
