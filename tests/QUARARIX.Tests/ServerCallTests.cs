@@ -109,6 +109,10 @@ namespace QUARARIX.Tests
         [Fact]
         public void ShutDownEndsTheSession()
         {
+            Browser quit = Tools();
+            quit.Post(Click("KR24"));
+            Assert.Equal("QUIT", quit.Field("Cmd"));        // the application quit: the page ends
+
             Browser b = Tools();
             b.Post(Click("KR21"));
             b.Get("quararix.aspx");
