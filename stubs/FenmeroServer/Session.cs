@@ -185,9 +185,10 @@ namespace FenmeroServer
             ProtoFld p = new ProtoFld { dwDlgID = run.Dlg.Id, nCtrlCurr = (short)run.Focus, nOffsetControls = ProtoFld.T_SIZE };
             List<byte> records = new List<byte>();
             List<byte> texts = new List<byte>();
-            // The record links and SystemTools send these with no controls on the page side:
-            // their answer carries none, and what they changed goes with the next answer.
-            if (run.Ev.uiMsg != 0x467 && run.Ev.uiMsg != 1127)
+            // The record links and SystemTools send the generic-flags event (0x467 = 1127) with no
+            // controls on the page side: its answer carries none, and what it changed goes with
+            // the next answer.
+            if (run.Ev.uiMsg != 0x467)
             {
                 // The page draws texts from the load; every answer but device data brings what
                 // the load cannot carry: states, items and dates, disabled controls, input types.
@@ -199,13 +200,13 @@ namespace FenmeroServer
                     texts.AddRange(run.Dlg.AnswerText(c));
                 }
                 Dirty.Clear();
-                string sTags = "[[WINDOW]]" + run.Dlg.Title + "[[/WINDOW]]";
-                if (run.Script.Length > 0)
-                    sTags += "[[JSCRIPTFILE]]" + run.Script + "[[/JSCRIPTFILE]]";
-                if (run.Attrs.Length > 0)
-                    sTags += "[[JSCRIPTCTRL]]" + run.Attrs + "[[/JSCRIPTCTRL]]";
                 if (run.Ev.uiMsg != 0x46D)      // device data goes back as a list of control texts
                 {
+                    string sTags = "[[WINDOW]]" + run.Dlg.Title + "[[/WINDOW]]";
+                    if (run.Script.Length > 0)
+                        sTags += "[[JSCRIPTFILE]]" + run.Script + "[[/JSCRIPTFILE]]";
+                    if (run.Attrs.Length > 0)
+                        sTags += "[[JSCRIPTCTRL]]" + run.Attrs + "[[/JSCRIPTCTRL]]";
                     records.AddRange(new ControlData { nCtrlID = -9999, nTextOffset = texts.Count }.ToByte());
                     texts.AddRange(Wire.Ansi(sTags + "\0"));
                 }
