@@ -805,7 +805,7 @@ namespace QUARARIX
 			else
 			{
 				nSel = m_nSelected + 1;
-				SetPage((nSel - 1) / m_nDisplayRows + 1);
+				SetPage((m_nSelected - 1) / m_nDisplayRows + 1);
 			}
 			return nSel;
 		}

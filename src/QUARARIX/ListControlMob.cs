@@ -1034,7 +1034,7 @@ namespace QUARARIX
             else
             {
                 nRetVal = m_nSelected + 1;
-                SetPage(((nRetVal-1) / m_nDisplayRows)+1);
+                SetPage(((m_nSelected-1) / m_nDisplayRows)+1);
             }
             return nRetVal;
         }
