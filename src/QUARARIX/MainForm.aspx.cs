@@ -206,7 +206,7 @@ namespace QUARARIX
 			else if (!(Global.m_cCommon[nSessionIndex].m_session.m_bSmallDevice)) 
                 writer.Write(sDoctype);
 			
-			base.Render (writer);
+			base.Render (new HtmlTextWriter(writer.InnerWriter, ""));
 		}
 
         private void SetCSS()
