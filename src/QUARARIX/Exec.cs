@@ -213,9 +213,9 @@ namespace QUARARIX
 							HtmlInputFile ufile = ((HtmlInputFile)m_controls[i].control);
 							if(ufile.PostedFile != null) 
 							{
-								// A file is saved only when the posted name differs from the
-								// stored text, which after a save is the saved server path.
-								if(ufile.PostedFile.FileName != m_controls[i].sText) 
+								// A file is saved only when one is chosen and its posted name differs
+								// from the stored text, which after a save is the saved server path.
+								if(ufile.PostedFile.FileName != "" && ufile.PostedFile.FileName != m_controls[i].sText) 
 								{
 									m_controls[i].bModified = true;
 									m_controls[i].sText = MakeUploadFile("doc\\",ufile);
