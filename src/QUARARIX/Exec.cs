@@ -341,6 +341,8 @@ namespace QUARARIX
 						else {
 							TextBox tbox = (TextBox)c.control;
 							tbox.Text = sText;
+							// A password box never writes its Text into the page.
+							if(tbox.TextMode == TextBoxMode.Password) tbox.Attributes["value"] = sText;
 						} // if
 					} // if
 
