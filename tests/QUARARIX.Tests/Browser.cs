@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Text.RegularExpressions;
 
 namespace QUARARIX.Tests
@@ -63,8 +64,12 @@ namespace QUARARIX.Tests
             MultipartFormDataContent content = new MultipartFormDataContent();
             foreach (KeyValuePair<string, string> kv in f)
                 content.Add(new StringContent(kv.Value), kv.Key);
-            if (sFile != null)
-                content.Add(new ByteArrayContent(System.Text.Encoding.UTF8.GetBytes(sFile)), sFileField, "upload.txt");
+            if (sFileField != null)                         // a file box with no file chosen posts an empty name
+            {
+                ByteArrayContent file = new ByteArrayContent(System.Text.Encoding.UTF8.GetBytes(sFile ?? ""));
+                file.Headers.ContentDisposition = new ContentDispositionHeaderValue("form-data") { Name = "\"" + sFileField + "\"", FileName = sFile == null ? "\"\"" : "upload.txt" };
+                content.Add(file);
+            }
             return Send(new HttpRequestMessage(HttpMethod.Post, Base + sPath) { Content = content });
         }
 
@@ -92,7 +97,7 @@ namespace QUARARIX.Tests
                 if (!o.Success) o = Regex.Match(m.Groups[2].Value, "<option[^>]*value=\"([^\"]*)\"");
                 if (o.Success) f[m.Groups[1].Value] = WebUtility.HtmlDecode(o.Groups[1].Value);
             }
-            foreach (Match m in Regex.Matches(sPage, "<textarea name=\"([^\"]+)\"[^>]*>(.*?)</textarea>", RegexOptions.Singleline))
+            foreach (Match m in Regex.Matches(sPage, "<textarea[^>]* name=\"([^\"]+)\"[^>]*>(.*?)</textarea>", RegexOptions.Singleline))
                 f[m.Groups[1].Value] = WebUtility.HtmlDecode(m.Groups[2].Value.TrimStart('\r', '\n'));
             return f;
         }

@@ -56,6 +56,7 @@ namespace QUARARIX.Tests
 
             Assert.Equal("Hej Anna!", b.Text("KR15"));
             Assert.Equal("KR12", b.Field("CtrlFocus"));
+            Assert.Equal("", b.Field("KR18"));                                  // untouched multi-line box
             Assert.Contains("window.top.document.title = 'Hej Anna'", p);
             Assert.Contains("window.status='hälsad'", p);
 

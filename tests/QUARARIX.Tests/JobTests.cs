@@ -38,9 +38,10 @@ namespace QUARARIX.Tests
             b.Click("LC10$Y10_3");
             Assert.Contains("Ida 90 Borås", ListText(b, "LC10_LC10"));
 
-            b.Post(F("List", "10=2", "KR31", "Visa val"));
-            Assert.Equal("Markerad rad: 2", b.Text("KR30"));
-            Assert.Equal("10=2", b.Field("List"));
+            b.Post(F("List", "10=4", "KR31", "Visa val"));      // the last row of page 1
+            Assert.Equal("Markerad rad: 4", b.Text("KR30"));
+            Assert.Equal("10=4", b.Field("List"));
+            Assert.Matches("background-color:#000080;\">\\s*<td[^>]*>David<", b.Page);
             b.Click("LC20$C20_3_0");
             Assert.Equal("Vald rad: 3", b.Text("KR30"));
             b.Post(F("KR32", "Nya rader"));
@@ -65,7 +66,7 @@ namespace QUARARIX.Tests
             Browser b = new Browser();
             b.Get("quararix.aspx");
             b.Get("quararix.aspx?dlg=htlogin.d");
-            b.Post(F("KR10001", "kalle", "KR10002", "hemligt", "KR10020", "on", "KR10003", "Lager", "KR6", "Logga in"));
+            b.Post(F("KR10001", "kalle", "KR10002", "hemligt", "KR10020", "on", "KR10021", "on", "KR10003", "Lager", "KR6", "Logga in"));
             Assert.Equal("Inloggad: kalle (Lager)", b.Text("KR2"));
 
             Browser next = new Browser();
@@ -76,7 +77,7 @@ namespace QUARARIX.Tests
             Assert.Contains("value=\"kalle\"", next.Tag("KR10001"));
             Assert.Contains("value=\"Lager\"", next.Tag("KR10003"));
             Assert.Contains("checked", next.Tag("KR10020"));
-            Assert.DoesNotContain("checked", next.Tag("KR10021"));
+            Assert.Contains("value=\"hemligt\"", next.Tag("KR10002"));
         }
 
         [Fact]

@@ -94,13 +94,12 @@ namespace QUARARIX.Tests
             Browser b = Tools();
             b.Post(Click("KR18", "KR4", "rad ett"));
             Assert.Equal("rad ett", File.ReadAllText(sOut));
-            b.Post(Click("KR19"));
-            Assert.Equal("rad ett", b.Text("KR2"));
-
             b.Post(Click("KR20"), "quararix.aspx", "uppladdat", "KR6");
             string sSaved = b.Text("KR2").Substring("Sparad: ".Length).Replace('\\', '/');
             Assert.EndsWith("doc/upload.txt", sSaved);
             Assert.Equal("uppladdat", File.ReadAllText(Path.Combine(Site.Root, "doc", "upload.txt")));
+            b.Post(Click("KR19"), "quararix.aspx", null, "KR6");       // no file chosen this time
+            Assert.Equal("rad ett", b.Text("KR2"));
 
             b.Post(Click("KR21"));
             Assert.False(File.Exists(sOut));
