@@ -968,7 +968,6 @@ namespace QUARARIX
             }
             m_tab.Rows.Clear();
             CreateRows(m_sItems,m_nCurPage-1);
-            CreateFoot(m_sItems,m_nCurPage-1);
             return true;
         }
 

@@ -816,6 +816,7 @@ namespace QUARARIX
 					return;
 
 
+                if (!Global.m_cCommon[Global.GetSessionIndex()].m_session.m_bPhoneDevice)
                 {
 				    if ((theBtn.ID.Substring(0, 1) == "P") ||(theBtn.ID.Substring(0, 1) == "F")||(theBtn.ID.Substring(0, 1) == "N") || (theBtn.ID.Substring(0, 1) == "X") || (theBtn.ID.Substring(0, 1) == "Y"))
                     {
@@ -828,10 +829,7 @@ namespace QUARARIX
 				        ExecuteEvent(m_dwDlgID, m_controls, 0, 0, 0);
 
 				        // Directly go the correct page
-				        if (Global.m_cCommon[Global.GetSessionIndex()].m_session.m_bPhoneDevice)
-				            ((ListControlMob)m_controls[i].control).SetPage(nPage);
-				        else
-				            ((ListControl)m_controls[i].control).SetPage(nPage);
+				        ((ListControl)m_controls[i].control).SetPage(nPage);
                     }
                 }
 
@@ -889,10 +887,7 @@ namespace QUARARIX
 				ExecuteEvent(m_dwDlgID, m_controls, 0, 0, 0);
 
 				// Directly go the correct page
-				if (Global.m_cCommon[Global.GetSessionIndex()].m_session.m_bPhoneDevice)
-					((ListControlMob)m_controls[i].control).SetPage(nPage);
-				else
-					((ListControl)m_controls[i].control).SetPage(nPage);
+				((ListControl)m_controls[i].control).SetPage(nPage);
 
 			}
 		}
