@@ -21,7 +21,7 @@ function InitialCheck(timeout, type) {
     var cmd = F('Cmd');
     if (cmd && cmd.value.length > 0) FrameCommands(cmd.value);
     var nd = F('NewDialog');
-    if (nd && nd.value.length > 0) window.open('quararix.aspx?dlg=new', '_blank', nd.value);
+    if (nd && nd.value.length > 0) { window.open('quararix.aspx?dlg=new', '_blank', nd.value); nd.value = ''; }
     var tm = F('Timer');
     if (tm && tm.value.indexOf('S,') == 0) {
         window.setTimeout(function () { F('TimerElapsed').value = '1'; Submit(); }, parseInt(tm.value.substring(2), 10));
