@@ -8,7 +8,7 @@
 <body>
 <form id="Form1" method="post" runat="server">
 <p><asp:Label id="Label2" runat="server" CssClass="SysErr" /></p>
-<p><asp:HyperLink id="ReLogin1" runat="server">Logga in igen</asp:HyperLink></p>
+<p><asp:HyperLink id="ReLogin1" runat="server" Target="_top">Logga in igen</asp:HyperLink></p>
 </form>
 </body>
 </html>
