@@ -17,7 +17,7 @@ namespace FenmeroServer
     class Session
     {
         static readonly string[] FRAMES = { "M", "L", "T", "R", "B", "P" };
-        static readonly int[] STATE_TYPES = { 22594, 21058, 17488, 17218, 17221, 19522, 18258 };
+        static readonly int[] STATE_TYPES = { 22594, 21058, 17488, 17218, 17221, 19522, 18258, 16947 };
         static readonly Dictionary<string, int> MSGBOX = new Dictionary<string, int> { { "ok", 0 }, { "okcancel", 1 }, { "yesno", 4 }, { "retrycancel", 5 } };
         static readonly Dictionary<int, string> REPLY = new Dictionary<int, string> { { 1, "ok" }, { 2, "cancel" }, { 4, "retry" }, { 6, "yes" }, { 7, "no" } };
 
@@ -150,18 +150,19 @@ namespace FenmeroServer
             if (run.Dlg == null)
                 return new ProtoFld().ToByte();
 
-            // store what the browser sent; on WM_INITDIALOG the page's controls are not filled
-            // yet, so the server fills them and takes nothing from them
-            for (int i = 0; i < p.nControls && run.Ev.uiMsg != 0x110; i++)
+            // store what the browser sent; on WM_INITDIALOG only the texts that the page filled
+            // in itself (saved fields): its other controls and states are not filled yet
+            for (int i = 0; i < p.nControls; i++)
             {
                 ControlData cd = new ControlData();
                 cd.FromByte(req.Skip(p.nOffsetControls + i * ProtoFld.T_SIZE_OF_CONTROL).Take(ProtoFld.T_SIZE_OF_CONTROL).ToArray());
                 Ctrl c = run.Dlg.Find(cd.nCtrlID);
                 if (c == null)
                     continue;
-                if (cd.nTextOffset >= 0 && c.Type != 18258)
-                    c.Text = Wire.Str(req, p.nOffsetTexts + cd.nTextOffset);
-                if ((cd.dwState & ProtoFld.FENMERO_STATE_INDEX) != 0)
+                string sText = cd.nTextOffset >= 0 ? Wire.Str(req, p.nOffsetTexts + cd.nTextOffset) : "";
+                if (c.Type != 18258 && (cd.nTextOffset >= 0 && run.Ev.uiMsg != 0x110 || sText != ""))
+                    c.Text = sText;
+                if ((cd.dwState & ProtoFld.FENMERO_STATE_INDEX) != 0 && run.Ev.uiMsg != 0x110)
                     c.Value = (short)(cd.dwState >> 16);
             }
 
