@@ -84,6 +84,8 @@ namespace QUARARIX.Tests
             Assert.Equal("Frukt: 2", b.Text("KR90"));
             b.Click("PC26");
             Assert.Equal("Bildknapp: 1", b.Text("KR90"));
+            b.Click("PC26");
+            Assert.Equal("Bildknapp: 0", b.Text("KR90"));                   // released again
             b.Click("40,2");
             Assert.Equal("Flik: 2", b.Text("KR90"));
             Assert.Contains("tabsel", b.Tag("40,2"));
@@ -102,6 +104,7 @@ namespace QUARARIX.Tests
 
             b.Post(F("KR92", "Nytt fönster"));
             Assert.StartsWith("width=400,height=300,", b.Field("NewDialog"));
+            Assert.Contains("nd.value = '';", b.Get("JScript1.js"));       // opened once, then cleared
             b.Get("quararix.aspx?dlg=new");
             Assert.Equal("Andra dialogen", b.Text("KR1"));
         }
@@ -114,6 +117,7 @@ namespace QUARARIX.Tests
             b.Get("quararix.aspx?dlg=nosuch.d");
             Assert.Contains("Kunde ej starta nosuch.d", b.Text("Label2"));
             Assert.Contains("reconnect=1", b.Tag("ReLogin1"));
+            Assert.Contains("target=\"_top\"", b.Tag("ReLogin1"));           // not inside frame M
         }
     }
 }

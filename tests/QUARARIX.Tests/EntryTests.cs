@@ -47,6 +47,7 @@ namespace QUARARIX.Tests
         {
             Browser b = new Browser(Browser.DESKTOP, false);
             Assert.Contains("handdator", b.Get("defpda.aspx"));
+            Assert.DoesNotContain("<iframe", b.Page);          // no PC session in a frame
             Assert.Contains("handheld", b.Get("defpda.aspx?lng=en"));
 
             Browser pda = new Browser(PDA, false);
@@ -63,6 +64,7 @@ namespace QUARARIX.Tests
         {
             Browser b = new Browser(Browser.DESKTOP, false);
             Assert.Contains("mobiltelefoner", b.Get("defphone.aspx"));
+            Assert.DoesNotContain("<iframe", b.Page);          // no PC session in a frame
             Assert.Contains("surfplattor", b.Get("defphone.aspx?tablet=1"));
 
             Browser phone = new Browser(PHONE, false);

@@ -78,6 +78,8 @@ namespace QUARARIX.Tests
             Assert.Contains("value=\"Lager\"", next.Tag("KR10003"));
             Assert.Contains("checked", next.Tag("KR10020"));
             Assert.Contains("value=\"hemligt\"", next.Tag("KR10002"));
+            next.Post(F("KR6", "Logga in"));
+            Assert.Equal("Inloggad: kalle (Lager)", next.Text("KR2"));      // restored fields reached the server
         }
 
         [Fact]
@@ -206,12 +208,10 @@ namespace QUARARIX.Tests
                 Assert.Contains("<a href='quararix.aspx?dlg=htlogin.d&link_click=true&ctrl=7'>Meny</a>", b.Page);
                 b.Get("quararix.aspx?dlg=htlogin.d&link_click=true&ctrl=7");
                 Assert.Equal("Meny vald", b.Text("KR2"));
-                Assert.Contains("Lager", ListText(b, "LC8_LC8"));
-                Assert.Contains("Sid 1 av 2", ListText(b, "LC8_F8"));
+                Assert.Contains("Order 3 Lager 7 Kunder 12 Rapporter 1", ListText(b, "LC8_LC8"));  // all rows
+                Assert.DoesNotContain("Sid 1", b.Page);                                            // no paging
                 b.Click("LC8$C8_3_0");
                 Assert.Equal("Rad 3", b.Text("KR2"));
-                b.Click("LC8$P8_2");
-                Assert.Contains("Sid 2 av 2", ListText(b, "LC8_F8"));
                 b.Get("quararix.aspx?dlg=nosuch.d&phone=true");
                 Assert.Contains("DefPhone.aspx?reconnect=1", b.Tag("ReLogin1"));
                 b.Get("DefPhone.aspx?reconnect=1");
@@ -219,6 +219,7 @@ namespace QUARARIX.Tests
 
                 Browser w = new Browser(PHONE);
                 w.Get("quararix.aspx");
+                Assert.Contains("style=\"width:360px;\"", w.Page);         // devices.xml, not 240
                 w.Post(F("KR9", "Bredd 320"));
                 w.Post(F("KR11", "Stor text"));
                 w.Post(F());
