@@ -221,25 +221,21 @@ namespace FenmeroServer
             List<byte> body = new List<byte>();
             List<byte> texts = new List<byte>();
             body.AddRange(new byte[ProtoFld.T_SIZE]);
-            body.AddRange(new WindowDesc { nClrb = Color, bUseFlowLayout = Flow, sBkgImage = Image }.ToByte());
+            body.AddRange(Wire.Record(224, 0, Color, 4, Flow ? 1 : 0, 8, Image));
             p.nFonts = Fonts.Count; p.nOffsetFonts = body.Count;
-            Fonts.ForEach(f => body.AddRange(f.ToByte()));
+            Fonts.ForEach(f => body.AddRange(Wire.Record(38, 0, (short)f.id, 2, (short)f.wFlags, 4, (short)f.nPointSize, 6, f.sFamily)));
             p.nColors = Colors.Count; p.nOffsetColors = body.Count;
-            Colors.ForEach(c => body.AddRange(c.ToByte()));
+            Colors.ForEach(c => body.AddRange(Wire.Record(6, 0, (short)c.id, 2, (byte)c.red, 3, (byte)c.green, 4, (byte)c.blue)));
             p.nControls = Ctrls.Count; p.nOffsetControls = body.Count;
             foreach (Ctrl c in Ctrls)
             {
-                FenmeroControl fc = new FenmeroControl
-                {
-                    nCtrlID = c.Id, nType = c.Type, nParentID = (uint)c.Parent, x = c.X, y = c.Y, cx = c.Cx, cy = c.Cy,
-                    dwFlags1 = c.Flags | (c.Hidden ? 0x00800000 : 0), nClrf = c.Fg, nClrb = c.Bg, nFont = c.Font,
-                    dwStateHigh = (short)c.Value, nTextOffset = texts.Count
-                };
+                body.AddRange(Wire.Record(30, 0, c.Id, 4, (short)c.Type, 6, (short)c.Parent, 8, (short)c.X, 10, (short)c.Y,
+                    12, (short)c.Cx, 14, (short)c.Cy, 16, c.Flags | (c.Hidden ? 0x00800000 : 0),
+                    20, (byte)c.Fg, 21, (byte)c.Bg, 22, (byte)c.Font, 24, (short)c.Value, 26, texts.Count));
                 texts.AddRange(Wire.Ansi(c.Text + "\0"));
-                body.AddRange(fc.ToByte());
             }
             p.nGridRows = Columns.Count; p.nOffsetGridCtrl = body.Count;
-            Columns.ForEach(col => body.AddRange(new FenmeroGrid { nCtrlID = col.Ctrl, nWidth = col.Width, nType = col.Type, nAlign = col.Align }.ToByte()));
+            Columns.ForEach(col => body.AddRange(Wire.Record(61, 0, col.Ctrl, 4, (short)col.Width, 6, (short)col.Type, 8, (byte)col.Align)));
             p.nOffsetTexts = body.Count;
             body.AddRange(texts);
             byte[] b = body.ToArray();

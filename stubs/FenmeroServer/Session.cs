@@ -34,13 +34,13 @@ namespace FenmeroServer
         class Run
         {
             public Dialog Dlg;
-            public Event Ev = new Event();
+            public Event Ev;
             public Stream Stream;
             public byte[] Request;
             public int TextsOfs;
             public int Focus;
             public string Script = "", Attrs = "", Reply = "", Error;
-            public LoadDesc Load;
+            public byte[] Load;         // the load order, as LoadDesc lays it out
             public bool Quit, Abort;
         }
 
@@ -137,6 +137,11 @@ namespace FenmeroServer
             return dlg.LoadAnswer();
         }
 
+        static byte[] Load(int nFlags, string sProgram, string sArgs, string sSpecs)
+        {
+            return Wire.Record(470, 0, nFlags, 4, sProgram, 264, sArgs, 392, sSpecs);
+        }
+
         static byte[] WithText(ProtoFld p, string sText)
         {
             return p.ToByte().Concat(Wire.Ansi(sText + "\0")).ToArray();
@@ -146,7 +151,7 @@ namespace FenmeroServer
         {
             Run run = new Run { Stream = stream, Request = req, TextsOfs = p.nOffsetTexts };
             run.Dlg = m_dialogs.Values.FirstOrDefault(d => d.Id == p.dwDlgID) ?? m_cur;
-            run.Ev.FromByte(req.Skip(ProtoFld.T_SIZE).Take(12).ToArray());
+            run.Ev = new Event { uiMsg = BitConverter.ToInt32(req, ProtoFld.T_SIZE), wp = BitConverter.ToInt32(req, ProtoFld.T_SIZE + 4), lp = BitConverter.ToInt32(req, ProtoFld.T_SIZE + 8) };
             if (run.Dlg == null)
                 return new ProtoFld().ToByte();
 
@@ -221,7 +226,7 @@ namespace FenmeroServer
             {
                 p.nExecItems = 1;
                 p.nExecCmd = body.Count;
-                body.AddRange(run.Load.ToByte());
+                body.AddRange(run.Load);
             }
             byte[] b = body.ToArray();
             p.ToByte().CopyTo(b, 0);
@@ -300,11 +305,11 @@ namespace FenmeroServer
                 case "title": run.Dlg.Title = Expand(run, a.Args); break;
                 case "script": run.Script += Expand(run, a.Args); break;
                 case "load":
-                    run.Load = new LoadDesc { szProgram = w[0].ToCharArray(), szArg = sRest.ToCharArray() };
+                    run.Load = Load(0, w[0], sRest, "");
                     break;
                 case "cascade":
                     string[] size = sRest.Split(' ');
-                    run.Load = new LoadDesc { dwFlags = (int)ProtoFld.LoadFlags.LF_DLGCASCADE, szProgram = w[0].ToCharArray(), szArg = new char[0], szSpecs = ("width=" + size[0] + ",height=" + size[1]).ToCharArray() };
+                    run.Load = Load((int)ProtoFld.LoadFlags.LF_DLGCASCADE, w[0], "", "width=" + size[0] + ",height=" + size[1]);
                     break;
                 case "syserror": run.Error = Expand(run, a.Args); break;
                 case "quit": run.Quit = true; break;
@@ -353,7 +358,7 @@ namespace FenmeroServer
                     p.nOpCode = (int)ProtoFld.enumControl.GETPARAM_CTRL;
                     string sDlg = Wire.Str(Call(run, p, Field("dlg", 250)), ProtoFld.T_SIZE).Trim();
                     if (sDlg.Length > 0 && sDlg != run.Dlg.Name && File.Exists(Path.Combine(m_sDir, Path.GetFileName(sDlg))))
-                        run.Load = new LoadDesc { szProgram = sDlg.ToCharArray(), szArg = new char[0] };
+                        run.Load = Load(0, sDlg, "", "");
                     break;
                 case "shutdown":
                     p.nOpCode = (int)ProtoFld.enumControl.SHUT_DOWN_CTRL;

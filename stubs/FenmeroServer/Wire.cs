@@ -58,6 +58,21 @@ namespace FenmeroServer
             return b;
         }
 
+        // A record of nSize bytes: pairs of offset and value, an int, short, byte or text (ended
+        // by the record's zero bytes) written little-endian as the client's structures read it.
+        public static byte[] Record(int nSize, params object[] fields)
+        {
+            byte[] b = new byte[nSize];
+            for (int i = 0; i < fields.Length; i += 2)
+            {
+                object v = fields[i + 1];
+                byte[] f = v is int ? BitConverter.GetBytes((int)v) : v is short ? BitConverter.GetBytes((short)v)
+                    : v is byte ? new[] { (byte)v } : Ansi((string)v);
+                f.CopyTo(b, (int)fields[i]);
+            }
+            return b;
+        }
+
         public static string Str(byte[] b, int ofs)
         {
             return Fenmero.Structs.WireField.GetStr(b, ofs, -1);

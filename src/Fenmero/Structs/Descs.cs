@@ -35,7 +35,6 @@ namespace Fenmero.Structs
 		public int dwFlags ;
 		public char[] szProgram ;
 		public char[] szArg ;
-		public char[] szSpecs ;
 		public string sProgram = "" ;
 		public string sArgs = "" ;
 		public string sSpecs = "" ;
@@ -46,7 +45,6 @@ namespace Fenmero.Structs
 			WireField.PutInt( b, 0, dwFlags ) ;
 			WireField.PutStr( b, 4, szProgram, 260 ) ;
 			WireField.PutStr( b, 264, szArg, 128 ) ;
-			WireField.PutStr( b, 392, szSpecs, 78 ) ;
 			return b ;
 		}
 
@@ -101,13 +99,6 @@ namespace Fenmero.Structs
 			WireField.PutInt( b, 8, lp ) ;
 			return b ;
 		}
-
-		public void FromByte( byte[] b )
-		{
-			uiMsg = WireField.GetInt( b, 0 ) ;
-			wp = WireField.GetInt( b, 4 ) ;
-			lp = WireField.GetInt( b, 8 ) ;
-		}
 	}
 
 	// The dialog window (224 bytes).
@@ -116,15 +107,6 @@ namespace Fenmero.Structs
 		public int nClrb ;
 		public bool bUseFlowLayout ;
 		public string sBkgImage = "" ;
-
-		public byte[] ToByte()
-		{
-			byte[] b = new byte[224] ;
-			WireField.PutInt( b, 0, nClrb ) ;
-			WireField.PutInt( b, 4, bUseFlowLayout ? 1 : 0 ) ;
-			WireField.PutStr( b, 8, sBkgImage.ToCharArray(), 216 ) ;
-			return b ;
-		}
 
 		public void FromByte( byte[] b )
 		{
@@ -141,16 +123,6 @@ namespace Fenmero.Structs
 		public int wFlags ;
 		public int nPointSize ;
 		public string sFamily = "" ;
-
-		public byte[] ToByte()
-		{
-			byte[] b = new byte[38] ;
-			WireField.PutShort( b, 0, (short)id ) ;
-			WireField.PutShort( b, 2, (short)wFlags ) ;
-			WireField.PutShort( b, 4, (short)nPointSize ) ;
-			WireField.PutStr( b, 6, sFamily.ToCharArray(), 32 ) ;
-			return b ;
-		}
 
 		public void FromByte( byte[] b )
 		{
@@ -169,16 +141,6 @@ namespace Fenmero.Structs
 		public int green ;
 		public int blue ;
 
-		public byte[] ToByte()
-		{
-			byte[] b = new byte[6] ;
-			WireField.PutShort( b, 0, (short)id ) ;
-			b[2] = (byte)red ;
-			b[3] = (byte)green ;
-			b[4] = (byte)blue ;
-			return b ;
-		}
-
 		public void FromByte( byte[] b )
 		{
 			id = WireField.GetShort( b, 0 ) ;
@@ -195,16 +157,6 @@ namespace Fenmero.Structs
 		public int nWidth ;
 		public int nType ;
 		public int nAlign ;
-
-		public byte[] ToByte()
-		{
-			byte[] b = new byte[61] ;
-			WireField.PutInt( b, 0, nCtrlID ) ;
-			WireField.PutShort( b, 4, (short)nWidth ) ;
-			WireField.PutShort( b, 6, (short)nType ) ;
-			b[8] = (byte)nAlign ;
-			return b ;
-		}
 
 		public void FromByte( byte[] b )
 		{

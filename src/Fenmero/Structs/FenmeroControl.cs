@@ -37,25 +37,6 @@ namespace Fenmero.Structs
 		public int nTableCell ;
 		public int nTableRow ;
 
-		public byte[] ToByte()
-		{
-			byte[] b = new byte[30] ;
-			WireField.PutInt( b, 0, nCtrlID ) ;
-			WireField.PutShort( b, 4, (short)nType ) ;
-			WireField.PutShort( b, 6, (short)nParentID ) ;
-			WireField.PutShort( b, 8, (short)x ) ;
-			WireField.PutShort( b, 10, (short)y ) ;
-			WireField.PutShort( b, 12, (short)cx ) ;
-			WireField.PutShort( b, 14, (short)cy ) ;
-			WireField.PutInt( b, 16, dwFlags1 ) ;
-			b[20] = (byte)nClrf ;
-			b[21] = (byte)nClrb ;
-			b[22] = (byte)nFont ;
-			WireField.PutShort( b, 24, dwStateHigh ) ;
-			WireField.PutInt( b, 26, nTextOffset ) ;
-			return b ;
-		}
-
 		// btTexts is the text block of the answer; nTextOffset points into it.
 		public void FromByte( byte[] b, byte[] btTexts )
 		{
