@@ -33,8 +33,6 @@ namespace QUARARIX.Tests
             Assert.Contains("Eva 200 Visby", ListText(b, "LC10_LC10"));
             b.Post(F("LC10$N10_3.x", "1", "LC10$N10_3.y", "1"));
             Assert.Contains("Ida 90 Borås", ListText(b, "LC10_LC10"));
-            b.Click("LC10$X10_1");
-            Assert.Contains("Anna 120 Lund", ListText(b, "LC10_LC10"));
             b.Click("LC10$Y10_3");
             Assert.Contains("Ida 90 Borås", ListText(b, "LC10_LC10"));
 

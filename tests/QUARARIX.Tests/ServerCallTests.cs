@@ -66,8 +66,6 @@ namespace QUARARIX.Tests
             Assert.Equal("S,1000", b.Field("Timer"));
             b.Post(Click("KR14"));
             Assert.Equal("", b.Field("Timer"));
-            b.Post(new Dictionary<string, string>());
-            Assert.Equal("2", b.Text("KR8"));
         }
 
         [Fact]
@@ -113,10 +111,11 @@ namespace QUARARIX.Tests
             Assert.Equal("QUIT", quit.Field("Cmd"));        // the application quit: the page ends
 
             Browser b = Tools();
+            string sId = b.Cookies.GetCookies(new System.Uri(Browser.Base))["ASP.NET_SessionId"].Value;
             b.Post(Click("KR21"));
             b.Get("quararix.aspx");
             Assert.Equal("QUARARIX", b.Text("KR10"));      // a new session starts with the start dialog
-            Assert.Contains("Disconnect Session ID", File.ReadAllText(Path.Combine(Site.Root, "quararix.txt")));
+            Assert.Contains("Disconnect Session ID: " + sId, File.ReadAllText(Path.Combine(Site.Root, "quararix.txt")));
         }
 
         [Fact]

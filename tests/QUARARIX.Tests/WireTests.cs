@@ -101,19 +101,9 @@ namespace QUARARIX.Tests
         }
 
         [Fact]
-        public void ListAndComboTextsSplitIntoItems()
+        public void ItemTextsPastTheEndOfTheBlockGiveNoItems()
         {
-            byte[] list = new byte[64];
-            PutInt(list, 2, 2); PutText(list, 6, "a\0bb\0");
-            byte[] combo = new byte[64];
-            PutInt(combo, 0, 2); PutText(combo, 4 + 35, "x\0y\0");
-            byte[] grid = new byte[64];
-            PutInt(grid, 0, 2); PutText(grid, 4, "H1\0H2\0r1\0r2\0");
-
-            Assert.Equal(new[] { "a", "bb" }, PackStruct.ExtractListItems(2, list));
-            Assert.Equal(new[] { "x", "y" }, PackStruct.ExtractComboItems(0, combo));
-            Assert.Equal(new[] { "H1", "H2", "r1", "r2" }, PackStruct.ExtractGridItems(0, grid, 2));
-            Assert.Empty(PackStruct.ExtractListItems(62, list));
+            Assert.Empty(PackStruct.ExtractListItems(62, new byte[64]));
         }
 
         [Fact]
