@@ -59,16 +59,18 @@ namespace FenmeroServer
         }
 
         // A record of nSize bytes: pairs of offset and value, an int, short, byte or text (ended
-        // by the record's zero bytes) written little-endian as the client's structures read it.
+        // by the record's zero bytes), written with the client's own WireField.
         public static byte[] Record(int nSize, params object[] fields)
         {
             byte[] b = new byte[nSize];
             for (int i = 0; i < fields.Length; i += 2)
             {
+                int ofs = (int)fields[i];
                 object v = fields[i + 1];
-                byte[] f = v is int ? BitConverter.GetBytes((int)v) : v is short ? BitConverter.GetBytes((short)v)
-                    : v is byte ? new[] { (byte)v } : Ansi((string)v);
-                f.CopyTo(b, (int)fields[i]);
+                if (v is int) Fenmero.Structs.WireField.PutInt(b, ofs, (int)v);
+                else if (v is short) Fenmero.Structs.WireField.PutShort(b, ofs, (short)v);
+                else if (v is byte) b[ofs] = (byte)v;
+                else Fenmero.Structs.WireField.PutStr(b, ofs, ((string)v).ToCharArray(), nSize - ofs);
             }
             return b;
         }
