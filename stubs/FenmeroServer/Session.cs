@@ -155,8 +155,8 @@ namespace FenmeroServer
             if (run.Dlg == null)
                 return new ProtoFld().ToByte();
 
-            // store what the browser sent; on WM_INITDIALOG only the texts that the page filled
-            // in itself (saved fields): its other controls and states are not filled yet
+            // store what the browser sent; on WM_INITDIALOG no states and no date texts: the
+            // page draws a date box empty and fills it from the answer
             for (int i = 0; i < p.nControls; i++)
             {
                 ControlData cd = new ControlData();
@@ -164,9 +164,8 @@ namespace FenmeroServer
                 Ctrl c = run.Dlg.Find(cd.nCtrlID);
                 if (c == null)
                     continue;
-                string sText = cd.nTextOffset >= 0 ? Wire.Str(req, p.nOffsetTexts + cd.nTextOffset) : "";
-                if (c.Type != 18258 && (cd.nTextOffset >= 0 && run.Ev.uiMsg != 0x110 || sText != ""))
-                    c.Text = sText;
+                if (c.Type != 18258 && cd.nTextOffset >= 0 && (run.Ev.uiMsg != 0x110 || c.Type != 17488))
+                    c.Text = Wire.Str(req, p.nOffsetTexts + cd.nTextOffset);
                 if ((cd.dwState & ProtoFld.FENMERO_STATE_INDEX) != 0 && run.Ev.uiMsg != 0x110)
                     c.Value = (short)(cd.dwState >> 16);
             }

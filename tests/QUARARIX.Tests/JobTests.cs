@@ -78,6 +78,10 @@ namespace QUARARIX.Tests
             Assert.Contains("value=\"hemligt\"", next.Tag("KR10002"));
             next.Post(F("KR6", "Logga in"));
             Assert.Equal("Inloggad: kalle (Lager)", next.Text("KR2"));      // restored fields reached the server
+
+            b.Post(F("KR10001", "bo", "KR10020", null, "KR10021", null, "KR6", "Logga in"));      // remember boxes unticked
+            b.Post(F("KR10001", "", "KR6", "Logga in"));
+            Assert.Equal("Inloggad:  (Lager)", b.Text("KR2"));      // the emptied user id reached the server
         }
 
         [Fact]
