@@ -37,11 +37,11 @@ namespace FenmeroServer
             return body;
         }
 
-        // Server to client: the same header, but the digits count the header too.
+        // Server to client: the same header.
         public static void Write(Stream s, byte[] body, bool bBlockCall)
         {
             byte[] packet = new byte[8 + body.Length];
-            Encoding.ASCII.GetBytes(packet.Length.ToString().PadLeft(8, '0')).CopyTo(packet, 0);
+            Encoding.ASCII.GetBytes(body.Length.ToString().PadLeft(8, '0')).CopyTo(packet, 0);
             packet[0] = (byte)(FLAG_CRYPT | (bBlockCall ? FLAG_BLOCKCALL : 0));
             byte[] crypted = (byte[])body.Clone();
             new Fenmero.Crypt.Crypt(KEY.ToCharArray()).DoCrypt(crypted, crypted.Length, Fenmero.Crypt.Crypt.CR_ENCRYPT);

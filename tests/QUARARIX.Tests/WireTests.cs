@@ -1,5 +1,9 @@
 using System;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using Fenmero.MemOp;
 using Fenmero.Structs;
 using Xunit;
@@ -104,6 +108,43 @@ namespace QUARARIX.Tests
         public void ItemTextsPastTheEndOfTheBlockGiveNoItems()
         {
             Assert.Empty(PackStruct.ExtractListItems(62, new byte[64]));
+        }
+
+        // One exchange of the session connection with a peer that reads the request, then writes
+        // the chunks with a pause between them and hangs up.
+        static byte[] Exchange(params string[] chunks)
+        {
+            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            Task.Run(() =>
+            {
+                using (TcpClient c = l.AcceptTcpClient())
+                {
+                    NetworkStream s = c.GetStream();
+                    for (int n = 0; n < 88; n += s.Read(new byte[88], 0, 88 - n)) { }
+                    foreach (string sChunk in chunks)
+                    {
+                        s.Write(Encoding.ASCII.GetBytes(sChunk), 0, sChunk.Length);
+                        Thread.Sleep(200);
+                    }
+                }
+                l.Stop();
+            });
+            Fenmero.Connect.WTSEConnect w = new Fenmero.Connect.WTSEConnect();
+            w.SetINetAddr("127.0.0.1");
+            w.SetPort(((IPEndPoint)l.LocalEndpoint).Port, 0);
+            Task<byte[]> t = Task.Run(() => w.Connect(new byte[80]));
+            Assert.True(t.Wait(10000), "the read never ends");
+            return t.Result;
+        }
+
+        [Fact]
+        public void AnswerIsReadAsLongAsItsHeaderSays()
+        {
+            // header: a flag byte (no encryption here), then the body length in seven digits
+            Assert.Equal("abcdefghijklmnopqrst", Encoding.ASCII.GetString(Exchange("\00000020abcdefghijkl", "mnopqrst"), 0, 20));
+            Assert.Equal("1234", Encoding.ASCII.GetString(Exchange("\000000041234"), 0, 4));
+            Assert.Null(Exchange("\00000100abcdefghij"));        // hung up short of the length
         }
 
         [Fact]

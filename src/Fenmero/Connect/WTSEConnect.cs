@@ -86,15 +86,17 @@ namespace Fenmero.Connect
             bool bFirst = true;
             String sSize;
             byte[] bufferOut = new byte[bufferSize];
-            while (nSizeString > nTotalRead && bufferSize > 0)
+            while (nSizeString + HEADER_SIZE > nTotalRead && bufferSize > 0)
             {
                 nRead = stream.Read(bufferOut, nTotalRead, bufferSize);
+                if (nRead == 0)
+                    throw new System.IO.EndOfStreamException();
                 nTotalRead += nRead;
                 bufferSize -= nRead;
                 if (bFirst)
                 {
                     byte[] byteSize = new byte[8 + 17];
-                    Fenmero.MemOp.PackStruct.MemCopy(bufferOut, 1, byteSize, 0, 8);
+                    Fenmero.MemOp.PackStruct.MemCopy(bufferOut, 1, byteSize, 0, HEADER_SIZE - 1);
                     for (int i = 0; i < byteSize.Length; i++)
                         if (byteSize[i] < 48 || byteSize[i] > 57)
                             byteSize[i] = 0;
@@ -110,6 +112,7 @@ namespace Fenmero.Connect
                     bufferSize = 3000;
                 }
             }
+            Array.Resize(ref bufferOut, nTotalRead);
             return bufferOut;
         }
 
