@@ -129,6 +129,13 @@ namespace Fenmero.Connect
             return Fenmero.MemOp.CvtAnsiToString.Cvt(byteTarget);
         }
 
+        // True when sPath, after resolving "..", lies inside the folder sDir.
+        private bool InFolder(string sDir, string sPath)
+        {
+            string sRoot = System.IO.Path.GetFullPath(sDir.Replace('\\', '/')).TrimEnd('/', '\\') + System.IO.Path.DirectorySeparatorChar;
+            return System.IO.Path.GetFullPath(sPath.Replace('\\', '/')).StartsWith(sRoot, StringComparison.OrdinalIgnoreCase);
+        }
+
         private bool DirCreate(string sComplete)
         {
             string sDir;
@@ -172,6 +179,8 @@ namespace Fenmero.Connect
 
                 sComplete = sWWW + "\\" + sTarget;
                 sComplete.Trim();
+                if (!InFolder(sWWW, sComplete))
+                    sComplete = "";
                 pParse.nCtrlCurr = (short)Fenmero.Structs.ProtoFld.enumGetFileErrCode.GET_FILE_OPENDEST_ERR;
                 if (DirCreate(sComplete))
                 {
@@ -203,6 +212,11 @@ namespace Fenmero.Connect
                     {
                         QUARARIX.Global.m_cCommon[QUARARIX.Global.GetSessionIndex()].m_log.LogString(e.Message);
                         pParse.nCtrlCurr = (short)Fenmero.Structs.ProtoFld.enumGetFileErrCode.GET_FILE_IO_ERR;
+                    }
+                    finally
+                    {
+                        if (fs != null)
+                            fs.Close();
                     }
                 }
             }
@@ -241,6 +255,8 @@ namespace Fenmero.Connect
                 System.IO.FileStream fs = null;
                 try
                 {
+                    if (!InFolder(sWWW, sComplete))
+                        sComplete = "";
                     fs = System.IO.File.OpenRead(sComplete);
                     nOffset = 5000;
                     byte[] buffer = new byte[nOffset];
@@ -272,6 +288,11 @@ namespace Fenmero.Connect
                 {
                     QUARARIX.Global.m_cCommon[QUARARIX.Global.GetSessionIndex()].m_log.LogString(e.Message);
                     pParse.nCtrlCurr = (short)Fenmero.Structs.ProtoFld.enumGetFileErrCode.GET_FILE_IO_ERR;
+                }
+                finally
+                {
+                    if (fs != null)
+                        fs.Close();
                 }
             }
             byte[] byteOut = pParse.ToByte();
