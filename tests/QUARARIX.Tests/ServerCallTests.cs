@@ -1,6 +1,9 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace QUARARIX.Tests
@@ -135,6 +138,22 @@ namespace QUARARIX.Tests
                 Browser down = new Browser();
                 down.Get("quararix.aspx");
                 Assert.StartsWith("Kontrollera att FENMERO-tjänsten är startad", down.Text("Label2"));
+            });
+
+            TcpListener reset = new TcpListener(IPAddress.Loopback, 0);     // resets the connection instead of answering
+            reset.Start();
+            Task.Run(() =>
+            {
+                Socket c = reset.AcceptSocket();
+                while (c.Available < 10) System.Threading.Thread.Sleep(10);
+                c.Close(0);
+                reset.Stop();
+            });
+            Site.WithSettings(s => s.Replace("port=5000", "port=" + ((IPEndPoint)reset.LocalEndpoint).Port), () =>
+            {
+                Browser cut = new Browser();
+                cut.Get("quararix.aspx");
+                Assert.StartsWith("Kunde läsas data från", cut.Text("Label2"));
             });
 
             int nPort = Site.FreePort();

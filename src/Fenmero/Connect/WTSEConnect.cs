@@ -601,6 +601,8 @@ namespace Fenmero.Connect
             {
                 MakeErr(-1, e.Message, m_sServer, m_nPort);
             }
+            if (nErrState != 0x00 && m_client != null)
+                m_client.Close();
             m_bBusy = false;
             if (m_bTerminate)
                 System.Web.HttpContext.Current.Session.Abandon();
@@ -639,6 +641,7 @@ namespace Fenmero.Connect
         public string Connect6(string server, int nPort)
         {
             int nErrState = 0x01;
+            System.Net.Sockets.TcpClient client = null;
 
             try
             {
@@ -650,7 +653,7 @@ namespace Fenmero.Connect
                 {
                     return null;
                 }
-                System.Net.Sockets.TcpClient client = new System.Net.Sockets.TcpClient(server, nPort2);
+                client = new System.Net.Sockets.TcpClient(server, nPort2);
                 sData = "6";
                 Fenmero.MemOp.PackStruct.MemCopy(Fenmero.MemOp.CvtAnsiToString.Cvt(sData.ToCharArray()), 0, btSend, 0, sData.Length);
                 System.Net.Sockets.NetworkStream stream = client.GetStream();
@@ -672,6 +675,15 @@ namespace Fenmero.Connect
             {
                 MakeErr(nErrState, String.Format("{0} (Socketfel:{1})", e.Message, e.ErrorCode), server, nPort);
             }
+            catch (System.IO.IOException e)
+            {
+                MakeErr(nErrState, e.Message, server, nPort);
+            }
+            finally
+            {
+                if (client != null)
+                    client.Close();
+            }
             return null;
 
         }
@@ -679,10 +691,11 @@ namespace Fenmero.Connect
         {
             int nPort2 = -1;
             int nErrState = 0x01;
+            System.Net.Sockets.TcpClient client = null;
             try
             {
                 int thePort = nPort;
-                System.Net.Sockets.TcpClient client = new System.Net.Sockets.TcpClient(server, thePort);
+                client = new System.Net.Sockets.TcpClient(server, thePort);
                 System.Net.Sockets.NetworkStream stream = client.GetStream();
                 nErrState++;
                 stream.Write(data, 0, data.Length);
@@ -708,6 +721,15 @@ namespace Fenmero.Connect
             catch (System.Net.Sockets.SocketException e)
             {
                 MakeErr(nErrState, String.Format("{0} (Socketfel:{1})", e.Message, e.ErrorCode), server, nPort);
+            }
+            catch (System.IO.IOException e)
+            {
+                MakeErr(nErrState, e.Message, server, nPort);
+            }
+            finally
+            {
+                if (client != null)
+                    client.Close();
             }
             if (nPort2 == 0)
             {
