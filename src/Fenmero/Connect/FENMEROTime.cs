@@ -20,7 +20,7 @@ namespace Fenmero.Connect
 		{
 			TimeSpan t = new TimeSpan( DateTime.Now.Ticks - m_last.Ticks );
 
-			return t.Minutes ;
+			return (Int32)t.TotalMinutes ;
 		}
 	}
 

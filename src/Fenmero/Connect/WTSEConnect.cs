@@ -20,7 +20,7 @@ namespace Fenmero.Connect
         public bool m_bTerminate;
         private bool m_bBusy;
         private System.Net.Sockets.TcpClient m_client;
-        private static FENMEROTime m_wtstime = new FENMEROTime(0);
+        private FENMEROTime m_wtstime = new FENMEROTime(0);
         #endregion
         public void SetPort(int nPort, int nServicePort)
         {
