@@ -59,7 +59,7 @@ namespace Fenmero.Connect
 
             pBoot.szParams = sParams.ToCharArray();
             string sAgent, sHostIP;
-            sAgent = System.Web.HttpContext.Current.Request.ServerVariables["HTTP_USER_AGENT"];
+            sAgent = System.Web.HttpContext.Current.Request.ServerVariables["HTTP_USER_AGENT"] ?? "";
             sHostIP = System.Web.HttpContext.Current.Request.ServerVariables["REMOTE_ADDR"];
             pBoot.szWorkDir = sAgent.ToCharArray();
             pBoot.szRemoteInf1 = sAgent.ToCharArray();
