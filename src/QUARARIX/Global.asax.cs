@@ -11,6 +11,7 @@ namespace QUARARIX
         public static SessionStartup[] m_sStartUpParams;
         private static int m_nCnt;
         private static Log m_log;
+        private static readonly object m_lock = new object();     // guards m_cCommon and m_nCnt
         private System.ComponentModel.IContainer components;
 
         public Global()
@@ -26,35 +27,38 @@ namespace QUARARIX
 			int nID;				// Session Index
 			bool bReConn = false;	// Flag for reconnection
 
-			if (m_cCommon == null)
-			{	// First session
-				m_cCommon = new Common[1];
-				m_cCommon[0] = new Common();
-				m_nCnt = 1;
-				nID = 0;
-
-				Generic _gen = new Generic();
-                m_log = new Log();
-                m_log.InitLogging(_gen.GetLogDir());
-			}
-			else
-				for (nID = 0; nID < m_cCommon.Length; nID++)
-				{
-					if (m_cCommon[nID] == null)
-					{
-						m_cCommon[nID] = new Common();
-						break;
-					}
-				}
-
-			if (nID == m_cCommon.Length)
+			lock (m_lock)
 			{
-				m_nCnt++;
-				Common[] cCommonHold = new Common[m_nCnt];
-				for (nID = 0; nID < m_cCommon.Length; nID++)
-					cCommonHold[nID] = m_cCommon[nID];
-				cCommonHold[nID] = new Common();
-				m_cCommon = cCommonHold;
+				if (m_cCommon == null)
+				{	// First session
+					m_cCommon = new Common[1];
+					m_cCommon[0] = new Common();
+					m_nCnt = 1;
+					nID = 0;
+
+					Generic _gen = new Generic();
+					m_log = new Log();
+					m_log.InitLogging(_gen.GetLogDir());
+				}
+				else
+					for (nID = 0; nID < m_cCommon.Length; nID++)
+					{
+						if (m_cCommon[nID] == null)
+						{
+							m_cCommon[nID] = new Common();
+							break;
+						}
+					}
+
+				if (nID == m_cCommon.Length)
+				{
+					m_nCnt++;
+					Common[] cCommonHold = new Common[m_nCnt];
+					for (nID = 0; nID < m_cCommon.Length; nID++)
+						cCommonHold[nID] = m_cCommon[nID];
+					cCommonHold[nID] = new Common();
+					m_cCommon = cCommonHold;
+				}
 			}
 
             m_cCommon[nID].Init(Session.SessionID, bReConn);
@@ -127,21 +131,28 @@ namespace QUARARIX
 			int nID;					// Session Index
             string sessID = Session.SessionID;				// Session ID
 
-			for (nID = 0; nID < m_cCommon.Length; nID++)
-				if (m_cCommon[nID] != null && sessID == m_cCommon[nID].GetSessionID())
-					break;
+			lock (m_lock)
+			{
+				for (nID = 0; nID < m_cCommon.Length; nID++)
+					if (m_cCommon[nID] != null && sessID == m_cCommon[nID].GetSessionID())
+						break;
+				if (nID == m_cCommon.Length)
+					return;
 
-            m_cCommon[nID].m_log.LogString(String.Format("Disconnect Session ID: {0}", Session.SessionID));
-            m_cCommon[nID].m_gen.EraseTempFiles();
-            m_cCommon[nID].m_session.DisConnect(nID);
-            m_log = m_cCommon[nID].m_log;
-            m_cCommon[nID] = null;
-            m_log.LogString("Testar");
+				m_cCommon[nID].m_log.LogString(String.Format("Disconnect Session ID: {0}", Session.SessionID));
+				m_cCommon[nID].m_gen.EraseTempFiles();
+				m_cCommon[nID].m_session.DisConnect(nID);
+				m_log = m_cCommon[nID].m_log;
+				m_cCommon[nID] = null;
+				m_log.LogString("Testar");
+			}
 
 		}
 
 		protected void Application_End(Object sender, EventArgs e)
 		{
+            if (m_log == null)
+                return;
             m_log.LogString("Application_End");
             HttpRuntime runtime = (HttpRuntime)typeof(HttpRuntime).InvokeMember(
                 "_theRuntime",
