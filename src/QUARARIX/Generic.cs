@@ -105,7 +105,7 @@ namespace QUARARIX
 		public const string DEFAULT_IMAGEMAP= "image";
 		public const string HTLINK_IDENTIFIER= "[[HTLINK]]";
 
-		public static bool m_bMSIE			= false;
+		public bool m_bMSIE			= false;
 
 		private string       m_sLogDir		= "";
 
@@ -378,7 +378,7 @@ namespace QUARARIX
 			}
 		}
 
-		static string[] m_sTempFiles;
+		string[] m_sTempFiles;
 	
 		public void AddTempFile(string sFileName)
 		{

@@ -95,6 +95,8 @@ namespace QUARARIX.Tests
             Browser b = Tools();
             b.Post(Click("KR18", "KR4", "rad ett"));
             Assert.Equal("rad ett", File.ReadAllText(sOut));
+            Tools().Post(Click("KR21"));                    // another session ends: the file is not its own
+            Assert.True(File.Exists(sOut));
             b.Post(Click("KR20"), "quararix.aspx", "uppladdat", "KR6");
             string sSaved = b.Text("KR2").Substring("Sparad: ".Length).Replace('\\', '/');
             Assert.EndsWith("doc/upload.txt", sSaved);
