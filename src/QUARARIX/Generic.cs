@@ -186,9 +186,10 @@ namespace QUARARIX
      
             if (File.Exists(sFileName))
             {
+                XmlTextReader reader = null;
                 try
                 {
-                    XmlTextReader reader = new XmlTextReader(sFileName);
+                    reader = new XmlTextReader(sFileName);
                     reader.XmlResolver = null;
                     bool bInSettings = false;
                     bool brk = false;
@@ -227,6 +228,11 @@ namespace QUARARIX
                 {
                     string sHlp = exp.Source;
                 }
+                finally
+                {
+                    if (reader != null)
+                        reader.Close();
+                }
 	    
             }
             return(bPhoneDevice);          
@@ -240,9 +246,10 @@ namespace QUARARIX
             string sFileName = dir + "settings.ini";
             if (File.Exists(sFileName))
             {
+                StreamReader reader = null;
                 try
                 {
-                    StreamReader reader = new StreamReader(sFileName);
+                    reader = new StreamReader(sFileName);
                     string sLine = null;
                     while ((sLine = reader.ReadLine()) != null) 
                     {
@@ -305,6 +312,12 @@ namespace QUARARIX
                 catch (System.Exception exp)
                 {
                     string sHlp = exp.Source;
+                    bFound = false;
+                }
+                finally
+                {
+                    if (reader != null)
+                        reader.Close();
                 }
 	    
             }
@@ -375,6 +388,7 @@ namespace QUARARIX
 					if(obj.ToString() == "2")
 						bPhoneDevice = true;
 				}
+				key.Close();
 			}
 		}
 
