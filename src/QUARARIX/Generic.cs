@@ -202,6 +202,7 @@ namespace QUARARIX
                             if ((reader.Depth == 1) && (sName.Length > 0) && (sa.IndexOf(sName.ToLower()) != -1))
                             {
                                 brk = true;
+                                bPhoneDevice = true;
 
                                 while (reader.Read() && nWidth == 0)
                                 {
