@@ -14,7 +14,7 @@ namespace QUARARIX
 	{
 		private void Page_Load(object sender, System.EventArgs e)
 		{
-            string sa = HttpContext.Current.Request.ServerVariables["HTTP_USER_AGENT"].ToLower();
+            string sa = (HttpContext.Current.Request.ServerVariables["HTTP_USER_AGENT"] ?? "").ToLower();
 			string[] pda = {"windows ce","palm","avantgo","sonyericsson","sharp","nokia"};
 			bool pdaop = false;
 

@@ -15,7 +15,7 @@ namespace QUARARIX
 		
         private void Page_Load(object sender, System.EventArgs e)
 		{
-            string deviceUserAgent = HttpContext.Current.Request.ServerVariables["HTTP_USER_AGENT"].ToLower();
+            string deviceUserAgent = (HttpContext.Current.Request.ServerVariables["HTTP_USER_AGENT"] ?? "").ToLower();
             string[] device = { "mobile", "tablet",  "android", "wp7", "sensation"};
             string[] computers= { "macintosh", "windows nt"};
             bool deviceop = false;
