@@ -101,6 +101,9 @@ namespace QUARARIX.Tests
             string sSaved = b.Text("KR2").Substring("Sparad: ".Length).Replace('\\', '/');
             Assert.EndsWith("doc/upload.txt", sSaved);
             Assert.Equal("uppladdat", File.ReadAllText(Path.Combine(Site.Root, "doc", "upload.txt")));
+            Browser web = new Browser();
+            web.Get("doc/upload.txt");
+            Assert.Equal(HttpStatusCode.Forbidden, web.Status);                    // uploads are not served
             b.Post(Click("KR19"), "quararix.aspx", null, "KR6");       // no file chosen this time
             Assert.Equal("rad ett", b.Text("KR2"));
 
