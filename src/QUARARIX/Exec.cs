@@ -291,7 +291,7 @@ namespace QUARARIX
 								cookie = new HttpCookie(sName);
 								TextBox tbox = (TextBox)m_controls[nIndex].control;
 								if(cbox.Checked)
-									cookie.Value = tbox.Text;
+									cookie.Value = (c.nCtrlID == 10021 ? ProtectPassword(tbox.Text) : tbox.Text);
 								else
 									cookie.Value = "";
 								cookie.Expires = DateTime.Now.AddDays(30);
@@ -308,6 +308,23 @@ namespace QUARARIX
 					}
 				} // if
 			} // if
+		} // procedure
+		/// <summary>
+		/// The saved password goes into its cookie encrypted with the site's machine key; a
+		/// value that does not decrypt (another key, an old cookie) restores nothing.
+		/// </summary>
+		private static string ProtectPassword(string sText)
+		{
+			return HttpServerUtility.UrlTokenEncode(System.Web.Security.MachineKey.Protect(System.Text.Encoding.UTF8.GetBytes(sText), "password cookie"));
+		} // procedure
+		private static string UnprotectPassword(string sValue)
+		{
+			try {
+				return System.Text.Encoding.UTF8.GetString(System.Web.Security.MachineKey.Unprotect(HttpServerUtility.UrlTokenDecode(sValue), "password cookie"));
+			}
+			catch(Exception) {
+				return "";
+			}
 		} // procedure
 		/// <summary>
 		/// GetCookie
@@ -328,6 +345,8 @@ namespace QUARARIX
                     if (System.Web.HttpContext.Current.Request.Cookies[sName] != null) 
                     {
 						string sData = System.Web.HttpContext.Current.Request.Cookies[sName].Value;
+						if(c.nCtrlID == ProtoFld.ID_USERPASSWD)
+							sData = UnprotectPassword(sData);
 						// The cookie value is HTML-encoded before it reaches a control, so markup
 						// from the cookie is shown as text.
 						string sText = System.Web.HttpContext.Current.Server.HtmlEncode(sData);

@@ -76,6 +76,7 @@ namespace QUARARIX.Tests
             Assert.Contains("value=\"Lager\"", next.Tag("KR10003"));
             Assert.Contains("checked", next.Tag("KR10020"));
             Assert.Contains("value=\"hemligt\"", next.Tag("KR10002"));
+            Assert.DoesNotContain("hemligt", b.Cookies.GetCookies(new System.Uri(Browser.Base))["htlogin10002"].Value);
             next.Post(F("KR6", "Logga in"));
             Assert.Equal("Inloggad: kalle (Lager)", next.Text("KR2"));      // restored fields reached the server
 
