@@ -533,7 +533,7 @@ namespace QUARARIX
 					try
 					{
 						sContent = sContent.TrimStart(null);
-						sContent = sContent.Replace(',', '\0');
+						sContent = sContent.Replace(",", "");
 						sContent = sContent.Replace('.', ',');
 						dValue = double.Parse(sContent);
 					}
@@ -642,7 +642,7 @@ namespace QUARARIX
 				icell.Controls.Add(link);
 				icell.CssClass = "ListControl-foot-cell";
 				row = m_nTotalPages;
-				if (row <= DISPLAYLINKS || m_nCurPage <= 3)
+				if (row <= DISPLAYLINKS || m_nCurPage <= nPages / 2)
 				{
 					nCell = i + 1;
 				}
@@ -672,7 +672,7 @@ namespace QUARARIX
 			// First och Last
 			innertab = new Table();
 			cell = new TableCell();
-			nPages = m_nRows / m_nDisplayRows + 1;
+			nPages = m_nTotalPages;
 
 			innertab.CellPadding = 1;
 			innertab.CellSpacing = 1;

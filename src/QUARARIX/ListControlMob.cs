@@ -786,7 +786,7 @@ namespace QUARARIX
                     try
                     {
                         sTemp = sTemp.TrimStart();
-                        sTemp = sTemp.Replace(',', '\0');		// Ta bort punkt om den ligger der.
+                        sTemp = sTemp.Replace(",", "");		// Remove the thousands separator.
                         sTemp = sTemp.Replace('.', ',');		// Trim, invert comma(.) to comma(,).
                         d = double.Parse(sTemp);
                     }

@@ -1,4 +1,5 @@
-# lists.d - list controls (columns, paging, sum row, row selection, link rows) and input types.
+# lists.d - list controls (columns, paging, sum row, row selection, link rows; a list of 16
+# one-row pages) and input types.
 window flow=1 text=Listor
 control 10 listctrl x=5 y=5 cx=200 cy=64 text=
 column 10 width=0 type=0 align=0 text=Nr
@@ -30,6 +31,25 @@ control 42 label x=5 y=186 cx=60 cy=10 text=Versaler:
 control 43 edit x=70 y=186 cx=60 cy=12 flags=0x8 intype=0x0002 text=
 control 44 label x=5 y=202 cx=60 cy=10 text=Högst 10:
 control 45 edit x=70 y=202 cx=60 cy=12 flags=0x8 intype=0x00A0 text=
+control 50 listctrl x=5 y=220 cx=200 cy=16 text=
+column 50 width=30 type=0 align=0 text=Sida
+column 50 width=30 type=0 align=1 text=Belopp
+row 50 1|1,000
+row 50 2|1
+row 50 3|1
+row 50 4|1
+row 50 5|1
+row 50 6|1
+row 50 7|1
+row 50 8|1
+row 50 9|1
+row 50 10|1
+row 50 11|1
+row 50 12|1
+row 50 13|1
+row 50 14|1
+row 50 15|1
+row 50 16|1
 
 on command 31 settext 30 Markerad rad: {10.value}
 on command 20 settext 30 Vald rad: {20.value}

@@ -36,6 +36,12 @@ namespace QUARARIX.Tests
             b.Click("LC10$Y10_3");
             Assert.Contains("Ida 90 Borås", ListText(b, "LC10_LC10"));
 
+            Assert.Contains("class=\"ListControl-sum\">1015.00<", b.Page);     // 1,000 and fifteen 1
+            Assert.NotNull(b.Tag("LC50_Y50_16"));                               // the last of 16 pages
+            b.Click("LC50$P50_5");
+            Assert.Contains("Sid 5 av 16", ListText(b, "LC50_LC50"));
+            Assert.Equal("1", b.Text("LC50_P50_1"));                            // the links still start at 1
+
             b.Post(F("List", "10=4", "KR31", "Visa val"));      // the last row of page 1
             Assert.Equal("Markerad rad: 4", b.Text("KR30"));
             Assert.Equal("10=4", b.Field("List"));
