@@ -1093,8 +1093,8 @@ namespace QUARARIX
             {
                 return null;
             }
-            idx = 0;			// Trinn Rad Index, Rad
-            realrow = m_nRows;			// Konvertera til min-trinn sammanhang
+            idx = m_nDisplayRows * (m_nCurPage - 1) * m_nCols;	// The table starts at the current page
+            realrow = m_nRows - m_nDisplayRows * (m_nCurPage - 1);	// Rows from there on
             for (nRow = 1; nRow <= realrow; nRow++)	// 0=header,+curindex start att
             {
                 for (i = 0; i < m_nCols; i++)		// Alla columner för raden
@@ -1103,7 +1103,7 @@ namespace QUARARIX
                     {								    // visible/hidden-mechanism replaces checks
                         sValue = m_sItems[idx + nRow * m_nCols + i];
                         cols = MapCol(i);
-                        if (m_tab.Rows[nRow-1].Cells[cols].Controls.Count > 0)
+                        if (m_tab.Rows[nRow-1].Cells.Count > cols && m_tab.Rows[nRow-1].Cells[cols].Controls.Count > 0 && m_tab.Rows[nRow-1].Cells[cols].Controls[0] is System.Web.UI.WebControls.CheckBox)	// header and sub-list rows have fewer cells
                         {
                             thisBox = (System.Web.UI.WebControls.CheckBox)m_tab.Rows[nRow - 1].Cells[cols].Controls[0];
                             if ((thisBox.Checked && (sValue == "N" || sValue == "")) ||

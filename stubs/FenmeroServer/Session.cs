@@ -166,6 +166,13 @@ namespace FenmeroServer
                     continue;
                 if (c.Type != 18258 && cd.nTextOffset >= 0 && (run.Ev.uiMsg != 0x110 || c.Type != 17488))
                     c.Text = Wire.Str(req, p.nOffsetTexts + cd.nTextOffset);
+                else if (c.Type == 18258 && cd.nTextOffset >= 0)     // list data: 8 characters, the header, the rows
+                {
+                    int nCols = run.Dlg.Columns.Count(col => col.Ctrl == c.Id);
+                    int nAt = p.nOffsetTexts + cd.nTextOffset + 8;
+                    string[] cells = Encoding.GetEncoding(28591).GetString(req, nAt, req.Length - nAt).Split('\0');
+                    c.Rows = c.Rows.Select((row, r) => cells.Skip((r + 1) * nCols).Take(nCols).ToArray()).ToList();
+                }
                 if ((cd.dwState & ProtoFld.FENMERO_STATE_INDEX) != 0 && run.Ev.uiMsg != 0x110)
                     c.Value = (short)(cd.dwState >> 16);
             }

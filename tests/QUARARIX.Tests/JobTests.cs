@@ -221,6 +221,15 @@ namespace QUARARIX.Tests
                 Assert.DoesNotContain("Sid 1", b.Page);                                            // no paging
                 b.Click("LC8$C8_3_0");
                 Assert.Equal("Rad 3", b.Text("KR2"));
+
+                Browser l = new Browser(PHONE);
+                l.Get("quararix.aspx");
+                l.Get("quararix.aspx?dlg=checklist.d&phone=true");             // the selected row 4 is on page 2
+                l.Post(F("LC20$X20_4_2", "on", "KR21", "Spara"));
+                Assert.Contains("checked", l.Tag("LC20_X20_4_2"));             // the ticked row's own item
+                l.Post(F("KR22", "Sida 1"));
+                l.Post(F("KR21", "Spara"));                                    // with the header row on the page
+                Assert.Contains("Äpple", ListText(l, "LC20_LC20"));
                 b.Get("quararix.aspx?dlg=nosuch.d&phone=true");
                 Assert.Contains("DefPhone.aspx?reconnect=1", b.Tag("ReLogin1"));
                 b.Get("DefPhone.aspx?reconnect=1");
