@@ -152,8 +152,8 @@ namespace QUARARIX
                         Literal hl = new Literal();
                         string sTemp;
                         // The marker is removed from sText itself, so the stored text changes too.
-                        // The CSS class is set at the end, once the control type is known, and the
-                        // cast there needs the control to be a WebControl, which a Literal is not.
+                        // The CSS class is set at the end, once the control type is known; an HTML
+                        // tag is a Literal, which has no class.
                         if (controls[ii].sText.StartsWith("[[HTLINK]]"))
                         {
                             controls[ii].sText = controls[ii].sText.Substring("[[HTLINK]]".Length);
@@ -228,7 +228,7 @@ namespace QUARARIX
 
                             nLsq = controls[ii].sText.IndexOf('[');
                             nRsq = controls[ii].sText.IndexOf(']');
-                            if (nLsq != -1 && nRsq != -1)
+                            if (nLsq != -1 && nRsq > nLsq)
                             {
                                 // The bracketed part is cut out but not used, and only the text
                                 // after ']' is shown.
@@ -269,7 +269,7 @@ namespace QUARARIX
                             }
                         }
 
-                        if (bHyperLink)
+                        if (bHyperLink && controls[ii].control is WebControl)
                         {
                             WebControl myHyperLink = (WebControl)controls[ii].control;
                             myHyperLink.CssClass = "htlink";
@@ -548,10 +548,9 @@ namespace QUARARIX
                     case 19522: // List box
                         SelectList list = new SelectList();
                         ListBox ll = new ListBox();
-                        // The flags are overwritten here, so the new-style list is always used.
-                        // All other flag bits of this control, hidden included, are lost before
-                        // the Visible and span checks below.
-                        controls[ii].dwFlags1 = 0x0100;
+                        // The new-style list is always used; the other flag bits, hidden included,
+                        // stay for the Visible and span checks below.
+                        controls[ii].dwFlags1 |= 0x0100;
                         if ((controls[ii].dwFlags1 & 0x0100) == 0x0100) // New style list
                         {
                             list.CreateControl(placeholder, controls[ii].nCtrlID);
@@ -1689,9 +1688,9 @@ namespace QUARARIX
                         e.Width = nCX;
                     }
                     break;
-                // A multiline edit marked as an upload holds an HtmlInputFile, so this TextBox
-                // cast would throw for it.
                 case 17741: // MLE
+                    if ((controls[ii].dwFlags1 & 0x1000) == 0x1000) // Upload: an HtmlInputFile, placed as an edit's
+                        goto case 68;
                     TextBox m = (TextBox)controls[ii].control;
                     m.Style["Position"] = "Absolute";
                     m.Style["Top"] = String.Format("{0}px", nY);

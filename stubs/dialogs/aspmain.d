@@ -21,6 +21,7 @@ control 21 edit x=70 y=100 cx=120 cy=12 flags=0x1000 text=
 control 22 label x=5 y=116 cx=60 cy=10 flags=0x0808 text=Systemverktyg,SystemTools.aspx
 control 23 label x=70 y=116 cx=60 cy=10 flags=0x2808 text=Länkknapp
 control 24 label x=160 y=116 cx=60 cy=10 flags=0x4000000 text=<b>HTML-tagg</b>
+control 35 label x=230 y=116 cx=60 cy=10 flags=0x4000000 text=[[HTLINK]]<i>Länktagg</i>
 control 25 icon x=5 y=132 cx=20 cy=12 text=logo.gif,Logotyp
 control 26 picture x=70 y=132 cx=50 cy=14 flags=0x0108 text=knapp.gif,Bildknapp
 control 27 radio x=5 y=150 cx=40 cy=10 flags=0x2008 value=1 text=Ja
@@ -34,6 +35,8 @@ control 33 dropdown x=70 y=182 cx=60 cy=12 flags=0x0808 text=
 items 33 Röd|Grön|Blå
 control 34 list x=160 y=182 cx=60 cy=30 text=
 items 34 Äpple|Päron|Plommon
+control 36 list x=5 y=212 cx=60 cy=6 flags=0x02000000 text=
+items 36 Hela raden
 control 40 tab x=5 y=220 cx=200 cy=40 value=1 text=Allmänt,Detaljer,2 0
 control 41 label parent=40 x=5 y=5 cx=60 cy=10 text=Stad:
 control 42 edit parent=40 x=70 y=5 cx=80 cy=12 flags=0x0408 text=

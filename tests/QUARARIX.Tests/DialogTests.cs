@@ -20,6 +20,7 @@ namespace QUARARIX.Tests
             Assert.Contains("href=\"SystemTools.aspx\"", p);                               // hyperlink
             Assert.Equal("Länkknapp", b.Text("A23"));                                      // link button
             Assert.Contains("<b>HTML-tagg</b>", p);                                        // HTML tag
+            Assert.Contains("<i>Länktagg</i>", p);                                         // ... with the link marker
             Assert.Contains("type=\"text\"", b.Tag("KR12"));                               // edit
             Assert.StartsWith("<textarea", b.Tag("KR18"));                                 // multi-line
             Assert.Contains("type=\"password\"", b.Tag("KR17"));                           // password
@@ -35,6 +36,7 @@ namespace QUARARIX.Tests
             Assert.Contains("Två", System.Net.WebUtility.HtmlDecode(p.Substring(p.IndexOf("id=\"KR32\""))));   // combo
             Assert.Contains("onchange", b.Tag("KR33"));                                    // drop-down with notify
             Assert.Equal("Päron", b.Text("34_1"));                                         // select list
+            Assert.Matches("<td colspan=\"\\d+\"><table class=\"SelectList\"[^>]*>\\s*<tr>\\s*<td><a id=\"36_0\"", p);   // ... spanning its row
             Assert.Contains(">Anna<", p.Substring(p.IndexOf("id=\"LC80_LC80\"")));              // list control
             Assert.Contains("Detaljer", b.Text("40,2"));                                   // tab
             Assert.Contains("class=\"GroupBox\"", b.Tag("CONT50"));                        // group box ...
@@ -45,6 +47,8 @@ namespace QUARARIX.Tests
 
             b.Get("quararix.aspx?dlg=abspos.d");
             Assert.Contains("Position:Absolute;Top:60px;Left:180px", b.Tag("KR2"));
+            Assert.Contains("type=\"file\"", b.Tag("KR6"));                               // a multi-line upload box
+            Assert.Contains("Position:Absolute", b.Tag("KR6"));
         }
 
         [Fact]
