@@ -126,9 +126,8 @@ namespace QUARARIX
 				}
 
 				m_Content.CssClass = "PctBtnD";
-				// Substring(4) assumes the text begins with the four characters of the break tag;
-				// a break found later in the text still drops the first four characters.
-				m_TextLiteral.Text = m_sText.Substring(4);
+				// A leading break tag is dropped, as m_LineBreak draws it; a later one stays.
+				m_TextLiteral.Text = m_sText.StartsWith("<br>") ? m_sText.Substring(4) : m_sText;
 			}
 			else
 			{
@@ -146,6 +145,7 @@ namespace QUARARIX
 			{
 				m_Img.Visible = false;
 				m_sText = "";
+				m_TextLiteral.Text = "";
 				return;
 			} 
 			else 

@@ -66,6 +66,7 @@ on command 13 script window.status='hälsad';
 on command 94 hide 24
 on command 94 disable 17
 on command 94 attr 15 title=hälsning
+on command 94 settext 26
 on command 23 settext 90 Länkknappen klickades
 on command 26 settext 90 Bildknapp: {26.value}
 on command 27 settext 90 Radio: Ja

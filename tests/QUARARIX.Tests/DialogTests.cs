@@ -68,6 +68,7 @@ namespace QUARARIX.Tests
             Assert.DoesNotContain("HTML-tagg", b.Page);
             Assert.Contains("disabled", b.Tag("KR17"));
             Assert.Contains("title=\"hälsning\"", b.Tag("KR15"));
+            Assert.DoesNotContain("Bildknapp", b.Page);                            // the picture's text emptied
             Assert.Equal("Hej Anna!", b.Text("KR15"));
         }
 
