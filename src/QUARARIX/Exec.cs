@@ -1064,7 +1064,7 @@ namespace QUARARIX
 			m_sScript = m_sScript.Trim();
 			if(m_sScript.Length > 0)
 				m_sScript = "<script language=javascript> "+m_sScript+" </script>";
-			if((nIdx = sVal.IndexOf("BodyOnLoad()")) != -1) {
+			if((nIdx = sVal.IndexOf("BodyOnLoad()")) > 0) {
 				// The script counts as having a BodyOnLoad handler only when the call is directly
 				// preceded by the word "function"; the handler is then called from the body's
 				// onload.
@@ -1511,7 +1511,7 @@ namespace QUARARIX
 		/// <returns></returns>
 		public bool ContinueEvent(uint dwDlgID, FenmeroControl[] controls, int iReplyCode)
 		{
-			int nRet = 0;
+			int nRet = -1;
 			m_controls = controls;
 			m_dwDlgID = dwDlgID;
 

@@ -524,6 +524,9 @@ namespace QUARARIX
 					nResult = IDCANCEL;
 			}
 
+            if (dwFlags == MB_OK)
+				nResult = IDOK;
+
 			return nResult;
 		}
 
