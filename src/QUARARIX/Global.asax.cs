@@ -138,14 +138,16 @@ namespace QUARARIX
 						break;
 				if (nID == m_cCommon.Length)
 					return;
-
-				m_cCommon[nID].m_log.LogString(String.Format("Disconnect Session ID: {0}", Session.SessionID));
-				m_cCommon[nID].m_gen.EraseTempFiles();
-				m_cCommon[nID].m_session.DisConnect(nID);
-				m_log = m_cCommon[nID].m_log;
-				m_cCommon[nID] = null;
-				m_log.LogString("Testar");
 			}
+
+            // The slot stays this session's until it is cleared, so the disconnect runs unlocked.
+            m_cCommon[nID].m_log.LogString(String.Format("Disconnect Session ID: {0}", Session.SessionID));
+            m_cCommon[nID].m_gen.EraseTempFiles();
+            m_cCommon[nID].m_session.DisConnect(nID);
+            m_log = m_cCommon[nID].m_log;
+            lock (m_lock)
+                m_cCommon[nID] = null;
+            m_log.LogString("Testar");
 
 		}
 
